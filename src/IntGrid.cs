@@ -1,0 +1,85 @@
+using UnityEngine;
+
+[System.Serializable]
+public class IntGrid
+{
+    /// <summary>
+    /// Not serialized: after Unity restores the object these read as zero, so Rows and Columns
+    /// return 0.
+    /// </summary>
+    private int rows;
+    private int columns;
+    private int initialValue;
+    [SerializeField]
+    private int[] grid;
+    [SerializeField]
+    private int gridWidth;
+    [SerializeField]
+    private int gridHeight;
+
+    public IntGrid(int columns, int rows, int value)
+    {
+        this.columns = columns;
+        this.rows = rows;
+        this.initialValue = value;
+        grid = new int[columns * rows];
+
+        gridWidth = columns;
+        gridHeight = rows;
+
+        for (int row = 0; row < columns; row++)
+        {
+            for (int col = 0; col < rows; col++)
+            {
+                this[row, col] = value;
+            }
+        }
+    }
+
+    public int Rows
+    {
+        get { return rows; }
+    }
+
+    public int Columns
+    {
+        get { return columns; }
+    }
+
+    /// <summary>
+    /// Cells inside both the old and new sizes are copied; the rest take initialValue.
+    /// </summary>
+    public IntGrid CreateNewFromExisting(int columns, int rows)
+    {
+        IntGrid newGrid = new IntGrid(columns, rows, initialValue);
+
+        for (int row = 0; row < columns; row++)
+        {
+            if (row < this.gridWidth)
+            {
+                for (int col = 0; col < rows; col++)
+                {
+                    if (col < this.gridHeight)
+                    {
+                        newGrid[row, col] = this[row, col];
+                    }
+                }
+            }
+        }
+
+        return newGrid;
+    }
+
+    public int this[int x, int y]
+    {
+        get
+        {
+            // Flat index is y * gridWidth + x; with width 4, (1,2) gives 9.
+            return grid[y * gridWidth + x];
+        }
+        set
+        {
+            grid[y * gridWidth + x] = value;
+        }
+    }
+}
