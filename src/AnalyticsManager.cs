@@ -55,7 +55,8 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
     /// </summary>
     private Dictionary<VideoAdsManager.VideoPlacement, string> videoStrings = new Dictionary<VideoAdsManager.VideoPlacement, string>()
     {
-        {VideoAdsManager.VideoPlacement.ClearAllSpecialTiles, "clearSpecialTiles"}
+        {VideoAdsManager.VideoPlacement.ClearAllSpecialTiles, "clearSpecialTiles"},
+        {VideoAdsManager.VideoPlacement.ResetBoosterCooldown, "resetBoosterCooldown"}
     };
 
     /// <summary>

@@ -38,8 +38,8 @@ public static class PlayerDataManager {
             data = JsonUtility.FromJson<PlayerData>(pd);
         }
 
-        // If neither the old file nor the prefs key exists, data is still null here and Init
-        // throws; this runs once, on first access to any member.
+        // If neither the old file nor the prefs key exists, data is the default struct here and
+        // Init creates its empty collections; this runs once, on first access to any member.
         data.Init();
     }
 

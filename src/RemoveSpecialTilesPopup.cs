@@ -5,8 +5,7 @@ public class RemoveSpecialTilesPopup : YesNoPopup {
 
 	public static bool CanShow {
 		get {
-			// Always false, whatever the ad cache holds.
-			return false;
+			return VideoAdsManager.HasVideoAd(VideoAdsManager.VideoPlacement.ClearAllSpecialTiles);
 		}
 	}
 

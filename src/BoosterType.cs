@@ -1,0 +1,1 @@
+public enum BoosterType { Drill, Detonator }

@@ -1,0 +1,7 @@
+namespace Events
+{
+    public interface IHandle<T>
+    {
+        void Handle(T message);
+    }
+}
