@@ -210,6 +210,9 @@ public class HostApp
         foreach (Text text in Object.FindObjectsOfType<Text>()) {
             s.AppendLine("text " + string.Join("/", Ancestors(text.transform).Reverse().Select(t => t.name)) + "/" + text.name + ": " + text.text.Replace("\n", "\\n"));
         }
+        foreach (Image image in Object.FindObjectsOfType<Image>().Where(i => i.sprite != null)) {
+            s.AppendLine("icon " + image.name + ": " + image.sprite.name);
+        }
         s.AppendLine("buttons: " + string.Join(" ", Object.FindObjectsOfType<Button>().Where(b => b.interactable).Select(b => b.name)));
         if (Camera.main != null) {
             s.AppendLine("camera size " + Camera.main.orthographicSize.ToString("0.##", CultureInfo.InvariantCulture)

@@ -32,6 +32,10 @@ public static class Program
             Console.WriteLine("> " + line.Trim());
             Console.WriteLine(app.Execute(line));
         }
+        // The end of the input closes the application as quit does.
+        if (!app.Ended) {
+            app.Execute("quit");
+        }
         return 0;
     }
 }

@@ -240,6 +240,7 @@ public class BoardTile : MonoBehaviour
         content.transform.localScale = Vector3.one;
 
         content.MakeOpaque();
+        content.layerIndex = height;
 
         content.PlaceTile(this);
 

@@ -356,6 +356,7 @@ public class GameManager : MonoBehaviour
     private void ClearSpecialTiles()
     {
         ClearAllSpecialTiles();
+        gameStateSaver.SetGameOverFlag(false);
         shapeTray.UnblockInput();
         shapeTray.ScanBoard();
     }

@@ -28,9 +28,7 @@ public static class PlayerDataManager {
             var pd = File.ReadAllText(filePath);
             data = JsonUtility.FromJson<PlayerData>(pd);
             MigratePlayerData();
-            // The raw file text is stored, not the migrated data, so score changes from
-            // MigratePlayerData only persist once SaveData runs later.
-            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetString(playerDataKey, pd);
+            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetString(playerDataKey, JsonUtility.ToJson(data, true));
 
             File.Delete(filePath);
         }else if(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.HasKey(playerDataKey)){

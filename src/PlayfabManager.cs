@@ -95,10 +95,13 @@ public class PlayfabManager : MonoBehaviour {
 		isAutomaticLogin = false;
 		PlayerPrefs.SetInt(linkedBeforeKey, 1);
 		DBConnection_Ctl.Instance.linkedFB = true;
-		EventAggregator.Publish(new FacebookConnectMessage());
 		CloseLoadingPopup();
-		// The highscore statistic is sent once the synced data is in place.
-		ZentrisDBConnection_Ctl.Instance.SyncGameData(() => UpdatePlayerStatistics(null));
+		// The connect message and the highscore statistic wait for the synced data: a style it
+		// unlocks saves and uploads the local data, which must not replace the server's first.
+		ZentrisDBConnection_Ctl.Instance.SyncGameData(() => {
+			EventAggregator.Publish(new FacebookConnectMessage());
+			UpdatePlayerStatistics(null);
+		});
 		if (FacebookAccountLinkedSuccessful != null) {
 			FacebookAccountLinkedSuccessful();
 		}

@@ -15,7 +15,8 @@ public class HostTests
         string screen = app.Execute("drag 0 0 0");
 
         Assert.Equal(tiles, CountPlaced());
-        Assert.DoesNotContain("Exception", screen);
+        Assert.Contains("tray 0: empty", screen);
+        Assert.Contains("camera size 14, background #", screen);
     }
 
     private static int CountPlaced()

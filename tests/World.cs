@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using UnityEngine;
@@ -22,10 +24,10 @@ public static class World
     public static readonly List<string> Errors = new List<string>();
 
     /// <summary>
-    /// In the test runner: runs the calling test again in a new process, fails with its output
-    /// when it fails, and returns true. In that process: returns false, so the test's body runs.
+    /// In the test runner: runs the calling test again in a new process (with its case's
+    /// arguments), fails with its output when it fails, and returns true. In that process: returns false, so the test's body runs.
     /// </summary>
-    public static bool Forked(object test, [CallerMemberName] string method = null)
+    public static bool Forked(object test, object[] args = null, [CallerMemberName] string method = null)
     {
         if (Environment.GetEnvironmentVariable(ChildVariable) != null) {
             return false;
@@ -34,6 +36,9 @@ public static class World
         start.ArgumentList.Add(typeof(World).Assembly.Location);
         start.ArgumentList.Add(test.GetType().FullName);
         start.ArgumentList.Add(method);
+        foreach (object arg in args ?? new object[0]) {
+            start.ArgumentList.Add(Convert.ToString(arg, CultureInfo.InvariantCulture));
+        }
         start.Environment[ChildVariable] = "1";
         using (Process process = Process.Start(start)) {
             var error = process.StandardError.ReadToEndAsync();
@@ -44,12 +49,15 @@ public static class World
         return true;
     }
 
-    /// <summary>The child process: runs one test method.</summary>
+    /// <summary>The child process: runs one test method with the arguments of its case.</summary>
     public static int Main(string[] args)
     {
         object test = Activator.CreateInstance(typeof(World).Assembly.GetType(args[0]));
+        MethodInfo method = test.GetType().GetMethod(args[1]);
+        object[] values = method.GetParameters().Select((p, i) => p.ParameterType.IsEnum ? Enum.Parse(p.ParameterType, args[i + 2])
+            : Convert.ChangeType(args[i + 2], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
         try {
-            test.GetType().GetMethod(args[1]).Invoke(test, null);
+            method.Invoke(test, values);
             // An exception that the engine caught in a script fails the test too.
             if (Errors.Count > 0) {
                 Console.Error.WriteLine(string.Join("\n", Errors));

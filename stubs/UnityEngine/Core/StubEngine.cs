@@ -146,7 +146,13 @@ namespace UnityEngine
 
         // app events
         public static void SendPause(bool paused) => Broadcast("OnApplicationPause", paused);
-        public static void SendQuit() => Broadcast("OnApplicationQuit");
+        /// <summary>As the engine quits: OnApplicationQuit, then every object is destroyed (OnDestroy).</summary>
+        public static void SendQuit()
+        {
+            Broadcast("OnApplicationQuit");
+            foreach (GameObject go in sceneObjects.ToArray())
+                if (go && go.transform.parent == null) DestroyNow(go);
+        }
 
         private static void Broadcast(string method, params object[] args)
         {
