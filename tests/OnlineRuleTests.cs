@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using PlayFab;
 using UnityEngine;
@@ -121,7 +120,7 @@ public class OnlineRuleTests
         Assert.Contains("\"Highscore\": 480", File.ReadAllText(World.Data + "-playfab.json"));
 
         Directory.Delete(World.Data, true);
-        string screen = Host("click SettingsButton", "click LinkFacebookButton", "click CloseButton", "click PlayButton");
+        string screen = World.Restart("click SettingsButton", "click LinkFacebookButton", "click CloseButton", "click PlayButton");
 
         Assert.Contains("HighscoreText: 480", screen);
     }
@@ -131,21 +130,5 @@ public class OnlineRuleTests
         app.Execute("click " + settingsButton);
         app.Execute("click LinkFacebookButton");
         app.Execute("click CloseButton");
-    }
-
-    /// <summary>A new start of the program on the same data folder, in its own process.</summary>
-    private static string Host(params string[] commands)
-    {
-        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
-        foreach (string arg in new[] { Path.Combine(AppContext.BaseDirectory, "Host.dll"), "--quiet", "--data", World.Data }) {
-            start.ArgumentList.Add(arg);
-        }
-        using (Process process = Process.Start(start)) {
-            process.StandardInput.Write(string.Join("\n", commands) + "\n");
-            process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            return output;
-        }
     }
 }

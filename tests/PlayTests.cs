@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
@@ -142,7 +141,7 @@ public class PlayTests
         string before = app.Execute("booster drill 3 3");
         app.Execute("pause");
 
-        string after = Play.Restart("click PlayButton");
+        string after = World.Restart("click PlayButton");
 
         Assert.Equal(Play.Part(before, "board", "booster"), Play.Part(after, "board", "booster"));
         Assert.Contains("ScoreText: 120", after);
@@ -177,21 +176,6 @@ public static class Play
         app.Execute(Pointer("press", camera.WorldToScreenPoint(from)));
         Vector3 delta = World.Find<Board>().GetTileAt(col, row).transform.position - World.Get<Shape[]>(tray, "shapes")[slot].OriginPosition;
         app.Execute(Pointer("move", camera.WorldToScreenPoint(from + new Vector3(delta.x, delta.y, 0f))));
-    }
-
-    /// <summary>Starts the program anew in a process of its own on the same data; its last screen.</summary>
-    public static string Restart(string commands)
-    {
-        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
-        start.ArgumentList.Add(typeof(HostApp).Assembly.Location);
-        start.ArgumentList.Add("--data");
-        start.ArgumentList.Add(World.Data);
-        using (Process process = Process.Start(start)) {
-            process.StandardInput.WriteLine(commands);
-            process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            return output.Substring(output.LastIndexOf("\n> "));
-        }
     }
 
     private static string Pointer(string command, Vector3 p) => FormattableString.Invariant($"{command} {p.x} {p.y}");

@@ -23,7 +23,7 @@ public class PlayerRuleTests
 
         Assert.Equal(expected, PlayerDataManager.HighScore);
         Assert.False(File.Exists(Path.Combine(World.Data, "PlayerData.json")));
-        Assert.Contains("HighscoreText: " + expected, PlayerTests.Restart("click PlayButton"));
+        Assert.Contains("HighscoreText: " + expected, World.Restart("click PlayButton"));
     }
 
     /// <summary>A use time older than the cooldown clears; a newer one shows the time left.</summary>
@@ -140,7 +140,7 @@ public class PlayerRuleTests
         app.Execute("booster drill 3 3");
         app.Execute("quit");
 
-        PlayerTests.Restart("click PlayButton");
+        World.Restart("click PlayButton");
 
         string analytics = File.ReadAllText(Path.Combine(World.Data, "analytics.log"));
         Assert.Contains(", stage=1, score=0}\nSetUserProperty DrillUsed=1\n", analytics);

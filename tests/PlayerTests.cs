@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using Ach;
@@ -10,22 +9,6 @@ using Xunit;
 /// <summary>The jobs around play: player data, styles, achievements, analytics, video, tutorial, audio, screen helpers, loading popup.</summary>
 public class PlayerTests
 {
-    /// <summary>A real restart: the host program in a new process on the same data folder.</summary>
-    public static string Restart(params string[] commands)
-    {
-        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
-        foreach (string arg in new[] { typeof(HostApp).Assembly.Location, "--data", World.Data, "--quiet" }) {
-            start.ArgumentList.Add(arg);
-        }
-        using (Process process = Process.Start(start)) {
-            process.StandardInput.Write(string.Join("\n", commands) + "\n");
-            process.StandardInput.Close();
-            string output = process.StandardOutput.ReadToEnd();
-            process.WaitForExit();
-            return output;
-        }
-    }
-
     /// <summary>Records the engine's log from now on.</summary>
     public static List<string> Record()
     {
@@ -46,7 +29,7 @@ public class PlayerTests
         World.Find<ScoreManager>().DebugAddScore(1200);
         World.Call(World.Find<GameManager>(), "GameOver");
 
-        string screen = Restart("click StylesButton", "click CloseButton", "click PlayButton");
+        string screen = World.Restart("click StylesButton", "click CloseButton", "click PlayButton");
 
         Assert.Contains("HighscoreText: 1200", screen);
         Assert.Contains("booster Drill: uses 1, cooldown 00:29:", screen);
@@ -72,7 +55,7 @@ public class PlayerTests
         Assert.Same(sunset, StyleManager.SelectedStyle.Data);
         Assert.Equal(sunset.BoardTileColor1, World.Get<Color>(World.Find<Board>().GetTileAt(0, 0), "backgroundColor"));
         Assert.Contains("background #F8B094 #F67180 #6C5B7A", screen);
-        Assert.Contains("background #F8B094 #F67180 #6C5B7A", Restart());
+        Assert.Contains("background #F8B094 #F67180 #6C5B7A", World.Restart());
     }
 
     [Fact]
@@ -131,7 +114,7 @@ public class PlayerTests
         Assert.DoesNotContain("TUTORIAL", app.Execute("key Q"));
 
         Assert.False(World.Find<TutorialManager>().TutorialAvailable);
-        Assert.DoesNotContain("TUTORIAL", Restart("click PlayButton"));
+        Assert.DoesNotContain("TUTORIAL", World.Restart("click PlayButton"));
     }
 
     [Fact]

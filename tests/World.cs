@@ -97,6 +97,22 @@ public static class World
         return app;
     }
 
+    /// <summary>A real restart: the program in a new process on the same data folder; its output.</summary>
+    public static string Restart(params string[] commands)
+    {
+        ProcessStartInfo start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true };
+        foreach (string arg in new[] { typeof(HostApp).Assembly.Location, "--quiet", "--data", Data }) {
+            start.ArgumentList.Add(arg);
+        }
+        using (Process process = Process.Start(start)) {
+            process.StandardInput.Write(string.Join("\n", commands) + "\n");
+            process.StandardInput.Close();
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return output;
+        }
+    }
+
     /// <summary>Starts the program and presses play.</summary>
     public static HostApp LaunchGame(string data = null, bool dev = false)
     {
