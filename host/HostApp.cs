@@ -199,7 +199,7 @@ public class HostApp
         }
         foreach (DraggableBooster booster in Object.FindObjectsOfType<DraggableBooster>()) {
             s.AppendLine("booster " + booster.BoosterType + ": uses " + booster.AmountOfUses + ", "
-                + (booster.IsOnCooldown ? "cooldown " + Scenes.Get<Text>(booster, "cooldownText").text
+                + (booster.AmountOfUses == 0 ? "used up" : booster.IsOnCooldown ? "cooldown " + Scenes.Get<Text>(booster, "cooldownText").text
                 : Scenes.Get<bool>(booster, "canActivate") ? "ready" : "no target"));
         }
         // A popup: an object named so, or holding a popup component, and not inside another.

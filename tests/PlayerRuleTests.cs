@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using CodeStage.AntiCheat.ObscuredTypes;
 using Events;
 using UnityEngine;
@@ -147,6 +149,37 @@ public class PlayerRuleTests
         Assert.Contains("SetUserProperty sessionsPlayed=2", analytics);
         Assert.Single(analytics.Split('\n'), line => line.StartsWith("LogEvent firstTimePlayButton"));
         Assert.DoesNotContain(log, line => line.StartsWith("Analytics"));
+    }
+
+    /// <summary>The country comes from the geo lookup, a host that the setting maps to this machine.</summary>
+    [Fact]
+    public void UserCountryComesFromTheGeoLookup()
+    {
+        if (World.Forked(this)) return;
+        TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        using (HttpListener server = new HttpListener()) {
+            server.Prefixes.Add(address);
+            server.Start();
+            server.GetContextAsync().ContinueWith(t => {
+                byte[] body = System.Text.Encoding.UTF8.GetBytes("{\"country\":{\"code\":\"NL\"}}");
+                t.Result.Response.OutputStream.Write(body, 0, body.Length);
+                t.Result.Response.Close();
+            });
+            Environment.SetEnvironmentVariable("STUB_HOST_MAP", "geoip.nekudo.com=" + address);
+
+            World.Launch();
+            string analytics = Path.Combine(World.Data, "analytics.log");
+            // The answer comes over the network, in real time.
+            for (int i = 0; i < 100 && !File.ReadAllText(analytics).Contains("userCountry="); i++) {
+                System.Threading.Thread.Sleep(50);
+                World.Run(0.1f);
+            }
+
+            Assert.Contains("SetUserProperty userCountry=NL", File.ReadAllText(analytics));
+        }
     }
 
     /// <summary>Chartboost: the cached video rewards, a second show finds none; the editor's debug provider rewards but offers none.</summary>
