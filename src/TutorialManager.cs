@@ -15,12 +15,6 @@ public class TutorialManager : MonoBehaviour
 
     private int currentStep = -1;
 
-    /// <summary>
-    /// For the steps, which act on the game.
-    /// </summary>
-    public Board Board { get; private set; }
-    public ShapeTray ShapeTray { get; private set; }
-
     public bool TutorialAvailable
     {
         get { return steps.Count > 0 && PlayerPrefs.GetInt(tutorialCompletedKey, 0) == 0; }
@@ -28,9 +22,6 @@ public class TutorialManager : MonoBehaviour
 
     public void Init(Board board, ShapeTray shapeTray, GameStateSaver gameStateSaver)
     {
-        Board = board;
-        ShapeTray = shapeTray;
-
         foreach (var step in steps)
         {
             step.gameObject.SetActive(false);

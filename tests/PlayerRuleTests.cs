@@ -130,6 +130,18 @@ public class PlayerRuleTests
         Assert.Equal(progress, ObscuredPrefs.GetFloat(id + "-Progress"));
     }
 
+    /// <summary>After the silent sign-in the larger server progress replaces the local one.</summary>
+    [Fact]
+    public void ServerProgressIsLoadedAfterSignIn()
+    {
+        if (World.Forked(this)) return;
+        File.WriteAllText(Path.Combine(World.NewData(), "playgames.json"), "{\"ach_invites_sent\":60}");
+
+        World.Launch(World.Data);
+
+        Assert.Equal(60f, ObscuredPrefs.GetFloat("ach_invites_sent-Progress"));
+    }
+
     /// <summary>A release build logs to Firebase only; numbers stay numbers; first-time events once per user.</summary>
     [Fact]
     public void AnalyticsGoToFirebaseOnlyOutsideDevelopmentAndFirstTimesOnce()
@@ -213,7 +225,7 @@ public class PlayerRuleTests
         TutorialManager tutorial = World.Find<TutorialManager>();
         TestStep second = UnityEngine.Object.Instantiate(World.Find<TestStep>());
         World.Get<System.Collections.Generic.List<BaseTutorialStep>>(tutorial, "steps").Add(second);
-        tutorial.Init(tutorial.Board, tutorial.ShapeTray, World.Find<GameStateSaver>());
+        tutorial.Init(World.Find<Board>(), World.Find<ShapeTray>(), World.Find<GameStateSaver>());
 
         app.Execute("key Q");
         Assert.True(second.gameObject.activeSelf && tutorial.TutorialAvailable);
