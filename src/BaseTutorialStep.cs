@@ -8,13 +8,13 @@ public abstract class BaseTutorialStep : MonoBehaviour
 {
     protected TutorialManager tutorialManager;
 
-    public virtual void StartStep(TutorialManager tutorialManager)
+    public void StartStep(TutorialManager tutorialManager)
     {
         this.tutorialManager = tutorialManager;
         gameObject.SetActive(true);
     }
 
-    protected virtual void EndStep()
+    protected void EndStep()
     {
         gameObject.SetActive(false);
         tutorialManager.OnStepEnded();

@@ -14,9 +14,6 @@ public class BombTile : SpecialTile {
     /// </summary>
     public override void ActivateEffect() {
         OnAnimationStart?.Invoke();
-        if (placedTile == null) {
-            return;
-        }
         Board board = placedTile.GetComponentInParent<Board>();
         int cleared = 0;
         List<SpecialTile> specials = new List<SpecialTile>();

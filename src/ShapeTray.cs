@@ -271,9 +271,6 @@ public class ShapeTray : MonoBehaviour {
                 totalRate += asset.Data.AppearanceRate;
             }
         }
-        if (candidates.Count == 0) {
-            candidates.AddRange(shapeAssets);
-        }
         int roll = Random.Range(0, totalRate);
         foreach (ShapeDataObject asset in candidates) {
             roll -= asset.Data.AppearanceRate;
@@ -302,9 +299,6 @@ public class ShapeTray : MonoBehaviour {
             }
             data.AddCoordinate(new Vector3Int(cells[index].x, cells[index].y, height));
             data.IncreaseDifficulty(1);
-        }
-        if (stage.topTileTypesChance == null) {
-            return;
         }
         foreach (StageData.TileContentChance chance in stage.topTileTypesChance) {
             if (chance.tileType != TileContent.TileType.Normal && Random.Range(0, 100) < chance.appeareanceRate) {

@@ -121,7 +121,7 @@ public class TileContent : MonoBehaviour {
     /// <summary>
     /// Tweens without a target would keep writing to a destroyed renderer.
     /// </summary>
-    protected virtual void OnDestroy() {
+    private void OnDestroy() {
         if (colorTween != null) {
             colorTween.Kill();
         }

@@ -14,7 +14,6 @@ public static class VersionValidatorController {
 
 	private static VersionData versionData;
 	private static float waitedTime;
-	private static bool requested;
 
 	/// <summary>
 	/// Requests the data and counts the time until it arrives or the timeout is reached.
@@ -22,7 +21,6 @@ public static class VersionValidatorController {
 	public static IEnumerator GetPrepareVersionDataCorutine () {
 		versionData = null;
 		waitedTime = 0f;
-		requested = true;
 
 		var request = new GetTitleDataRequest { Keys = new List<string> { versionDataKey } };
 		PlayFabClientAPI.GetTitleData(request, result => {
@@ -43,7 +41,7 @@ public static class VersionValidatorController {
 	}
 
 	public static bool IsTimeout () {
-		return requested && versionData == null && waitedTime >= timeoutSeconds;
+		return versionData == null && waitedTime >= timeoutSeconds;
 	}
 
 	public static bool HasToShowForceUpdatePopup () {
@@ -62,8 +60,8 @@ public static class VersionValidatorController {
 	/// Compares dotted versions part by part as numbers; a missing part counts as 0.
 	/// </summary>
 	private static int CompareVersions (string a, string b) {
-		string[] partsA = (a ?? "").Split('.');
-		string[] partsB = (b ?? "").Split('.');
+		string[] partsA = a.Split('.');
+		string[] partsB = b.Split('.');
 		for (int i = 0; i < Mathf.Max(partsA.Length, partsB.Length); i++) {
 			int compare = VersionPart(partsA, i).CompareTo(VersionPart(partsB, i));
 			if (compare != 0) {
@@ -75,6 +73,6 @@ public static class VersionValidatorController {
 
 	private static int VersionPart (string[] parts, int index) {
 		int value;
-		return index < parts.Length && int.TryParse(parts[index].Trim(), out value) ? value : 0;
+		return index < parts.Length && int.TryParse(parts[index], out value) ? value : 0;
 	}
 }

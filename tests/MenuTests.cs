@@ -43,8 +43,7 @@ public class MenuTests : IHandle<InviteSentMessage>
         Assert.Contains("PlayButton", app.Execute("click CloseButton"));
         Assert.Contains("popups: Popup.StyleSelect", app.Execute("click StylesButton"));
         app.Execute("click CloseButton");
-        List<string> log = new List<string>();
-        StubEngine.Output += log.Add;
+        List<string> log = World.Record();
         app.Execute("click AchievementsButton");
         app.Execute("click LeaderboardButton");
         Assert.Contains(log, l => l.StartsWith("Achievements:"));
@@ -53,7 +52,7 @@ public class MenuTests : IHandle<InviteSentMessage>
         string game = app.Execute("click PlayButton");
         Assert.Contains("== Game ==", game);
         Assert.DoesNotContain("DebugNoMoreMoves", game);
-        string analytics = File.ReadAllText(Path.Combine(World.Data, "analytics.log"));
+        string analytics = World.Analytics();
         Assert.Contains("firstTimeLoading", analytics);
         Assert.Contains("firstTimeStartScreen", analytics);
         Assert.Contains("firstTimePlayButton", analytics);
@@ -79,14 +78,14 @@ public class MenuTests : IHandle<InviteSentMessage>
         Board board = World.Find<Board>();
 
         Assert.Contains("RestartButton", app.Execute("click PauseButton"));
-        Assert.True(World.Get<bool>(tray, "inputBlocked"));
-        Assert.False(World.Get<bool>(board, "canRotate"));
+        Assert.True(Scenes.Get<bool>(tray, "inputBlocked"));
+        Assert.False(Scenes.Get<bool>(board, "canRotate"));
         Assert.Contains("icon MusicIcon: MusicOff", app.Execute("click MusicButton"));
         Assert.True(AudioManager.MusicMuted);
         Assert.DoesNotContain("PlayGamesSignOutButton", app.Execute("click PlayGamesSignOutButton"));
         app.Execute("click CloseButton");
-        Assert.False(World.Get<bool>(tray, "inputBlocked"));
-        Assert.True(World.Get<bool>(board, "canRotate"));
+        Assert.False(Scenes.Get<bool>(tray, "inputBlocked"));
+        Assert.True(Scenes.Get<bool>(board, "canRotate"));
 
         app.Execute("click PauseButton");
         Assert.Contains("RESTART THE LEVEL?", app.Execute("click RestartButton"));

@@ -89,8 +89,7 @@ public class OnlineRuleTests
         if (World.Forked(this)) return;
         HostApp app = World.Launch(dev: true);
         Link(app, "SettingsButton");
-        List<string> log = new List<string>();
-        StubEngine.Output += log.Add;
+        List<string> log = World.Record();
 
         app.Execute("click PlayButton");
         Assert.Contains("PlayButton", app.Execute("click GoToMenu"));

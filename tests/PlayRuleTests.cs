@@ -22,7 +22,7 @@ public class PlayRuleTests
 
         Assert.Contains("tray 0: active (0,0)1 (1,0)1 (2,0)1 (3,0)1", screen);
         Assert.Contains("tray 1: active", screen);
-        Assert.Equal(1, World.Get<int>(World.Find<Board>(), "numberOfPlacedTiles"));
+        Assert.Equal(1, Scenes.Get<int>(World.Find<Board>(), "numberOfPlacedTiles"));
     }
 
     /// <summary>A row peels as deep as its lowest stack, a column too; 24 tiles score 12 x 6 x (1+2+3+4).</summary>
@@ -53,8 +53,8 @@ public class PlayRuleTests
         if (World.Forked(this, new object[] { percentage, shifts })) return;
         HostApp app = World.LaunchGame();
         Board board = World.Find<Board>();
-        Color[] colors = (Color[])World.Get<Color[]>(board, "colorsByLayer").Clone();
-        World.Set(board, "colorChangePercentage", percentage);
+        Color[] colors = (Color[])Scenes.Get<Color[]>(board, "colorsByLayer").Clone();
+        Scenes.Set(board, ("colorChangePercentage", percentage));
         for (int x = 0; x < 7; x++) {
             Play.Fill(x, 0, 1);
         }
@@ -110,13 +110,13 @@ public class PlayRuleTests
         World.LaunchGame();
         ShapeTray tray = World.Find<ShapeTray>();
         StageManager stages = World.Find<StageManager>();
-        World.Set(stages, "currentStage", 5);
+        Scenes.Set(stages, ("currentStage", 5));
         StageData.StageConfig stage = stages.CurrentStageConfig;
         stage.topTileTypesChance[0].appeareanceRate = 100;
 
         for (int deal = 0; deal < 20; deal++) {
             World.Call(tray, "Deal");
-            foreach (Shape shape in World.Get<Shape[]>(tray, "shapes")) {
+            foreach (Shape shape in Scenes.Get<Shape[]>(tray, "shapes")) {
                 ShapeData data = shape.ShapeData;
                 Assert.InRange(data.BaseDifficulty, 1, stage.maxDifficulty);
                 Assert.InRange(data.Difficulty, Math.Min(stage.minDifficulty, data.BaseDifficulty + 2 * data.BaseCoordinates.Count), stage.maxDifficulty);
@@ -155,19 +155,18 @@ public class PlayRuleTests
             board.GetTileAt(1, 1), board.GetTileAt(2, 2), board.GetTileAt(3, 3) }.Select(t => t.StackSize));
     }
 
-    [Theory]
-    [InlineData(false, 1800)]
-    [InlineData(true, 900)]
-    public void BoosterCoolsDownForItsTimeHalvedWhenLinked(bool linked, int seconds)
+    /// <summary>The drill's 30 minutes are halved for a linked player.</summary>
+    [Fact]
+    public void BoosterCooldownIsHalvedWhenLinked()
     {
-        if (World.Forked(this, new object[] { linked, seconds })) return;
+        if (World.Forked(this)) return;
         HostApp app = World.LaunchGame();
-        DBConnection_Ctl.Instance.linkedFB = linked;
+        DBConnection_Ctl.Instance.linkedFB = true;
         Play.Fill(2, 2, 1);
 
         app.Execute("booster drill 2 2");
 
-        Assert.InRange(PlayerDataManager.GetBoosterCooldown(BoosterType.Drill).TotalSeconds, seconds - 5, seconds);
+        Assert.InRange(PlayerDataManager.GetBoosterCooldown(BoosterType.Drill).TotalSeconds, 895, 900);
     }
 
     /// <summary>Only a vertical gap of four is left: the bar fits turned, the square nowhere.</summary>

@@ -21,7 +21,7 @@ public class PlayTests
 
         Play.Hold(app, 1, 4, 0);
         BoardTile target = board.GetTileAt(7, 0);
-        Assert.Equal(World.Get<Color>(target, "highlightColor"), World.Get<Renderer>(target, "background").material.color);
+        Assert.Equal(Scenes.Get<Color>(target, "highlightColor"), Scenes.Get<Renderer>(target, "background").material.color);
         Assert.True(board.GetTileAt(0, 0).GetComponentInChildren<TileContent>().IsPlayingPreviewAnim);
         string screen = app.Execute("release");
 
@@ -46,8 +46,8 @@ public class PlayTests
         Assert.Contains("rotation 0", app.Execute("release"));
         app.Execute("press 300 900");
         Assert.Contains("rotation 1", app.Execute("move 900 900"));
-        Assert.Equal(0.5f, World.Get<Image[]>(World.Find<BoardRotator>(), "rotatorHelpers")[0].color.a, 3);
-        Assert.Contains("firstTimeRotateBoard", System.IO.File.ReadAllText(World.Data + "/analytics.log"));
+        Assert.Equal(0.5f, Scenes.Get<Image[]>(World.Find<BoardRotator>(), "rotatorHelpers")[0].color.a, 3);
+        Assert.Contains("firstTimeRotateBoard", World.Analytics());
     }
 
     [Fact]
@@ -171,10 +171,10 @@ public static class Play
     public static void Hold(HostApp app, int slot, int col, int row)
     {
         ShapeTray tray = World.Find<ShapeTray>();
-        Vector3 from = World.Get<Transform[]>(tray, "slots")[slot].position;
+        Vector3 from = Scenes.Get<Transform[]>(tray, "slots")[slot].position;
         Camera camera = Camera.main;
         app.Execute(Pointer("press", camera.WorldToScreenPoint(from)));
-        Vector3 delta = World.Find<Board>().GetTileAt(col, row).transform.position - World.Get<Shape[]>(tray, "shapes")[slot].OriginPosition;
+        Vector3 delta = World.Find<Board>().GetTileAt(col, row).transform.position - Scenes.Get<Shape[]>(tray, "shapes")[slot].OriginPosition;
         app.Execute(Pointer("move", camera.WorldToScreenPoint(from + new Vector3(delta.x, delta.y, 0f))));
     }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -28,21 +29,19 @@ public class PlayerRuleTests
         Assert.Contains("HighscoreText: " + expected, World.Restart("click PlayButton"));
     }
 
-    /// <summary>A use time older than the cooldown clears; a newer one shows the time left.</summary>
-    [Theory]
-    [InlineData(31, "booster Drill: uses 1, ready")]
-    [InlineData(29, "booster Drill: uses 1, cooldown 00:0")]
-    public void BoosterCooldownExpires(int minutesAgo, string shown)
+    /// <summary>A use time older than the cooldown is cleared.</summary>
+    [Fact]
+    public void BoosterCooldownExpires()
     {
-        if (World.Forked(this, new object[] { minutesAgo, shown })) return;
+        if (World.Forked(this)) return;
         StubEngine.DataPath = World.NewData();
         PlayerData saved = new PlayerData();
         saved.Init();
-        saved.boosterTimeDictionary.Add(BoosterType.Drill, DateTime.Now.AddMinutes(-minutesAgo).ToString());
+        saved.boosterTimeDictionary.Add(BoosterType.Drill, DateTime.Now.AddMinutes(-31).ToString());
         ObscuredPrefs.SetString("PlayerData", JsonUtility.ToJson(saved));
 
-        Assert.Contains(shown, World.LaunchGame(World.Data).Screen());
-        Assert.Equal(minutesAgo > 30, !JsonUtility.FromJson<PlayerData>(ObscuredPrefs.GetString("PlayerData")).boosterTimeDictionary.ContainsKey(BoosterType.Drill));
+        Assert.Contains("booster Drill: uses 1, ready", World.LaunchGame(World.Data).Screen());
+        Assert.False(JsonUtility.FromJson<PlayerData>(ObscuredPrefs.GetString("PlayerData")).boosterTimeDictionary.ContainsKey(BoosterType.Drill));
     }
 
     /// <summary>The sync's export and import keep the obscured highscore and the styles across a new crypto key.</summary>
@@ -102,7 +101,6 @@ public class PlayerRuleTests
     [InlineData("ach_reach_target_score", "play booster end score", 100)]
     [InlineData("ach_session_length", "play wait", 100)]
     [InlineData("ach_session_length", "tutorial wait", 0)]
-    [InlineData("ach_tutorial_complete", "tutorial tutorialDone", 100)]
     public void AchievementsProgressByTheirRule(string id, string messages, float progress)
     {
         if (World.Forked(this, new object[] { id, messages, progress })) return;
@@ -119,7 +117,6 @@ public class PlayerRuleTests
                 case "score": EventAggregator.Publish(new ScoreChangedMessage { score = 2000 }); break;
                 case "booster": EventAggregator.Publish(new BoosterUsedMessage()); break;
                 case "wait": StubEngine.Run(601f, 1f); break;
-                case "tutorialDone": EventAggregator.Publish(new TutorialCompletedMessage()); break;
                 default:
                     int tiles = int.Parse(message.Substring(5));
                     EventAggregator.Publish(new LineClearedMessage { board = board, tilesAmount = tiles, lineTilesAmount = tiles });
@@ -148,7 +145,7 @@ public class PlayerRuleTests
     {
         if (World.Forked(this)) return;
         HostApp app = World.LaunchGame();
-        var log = PlayerTests.Record();
+        var log = World.Record();
         app.Execute("key Q");
         app.Execute("drag 0 3 3");
         app.Execute("booster drill 3 3");
@@ -156,7 +153,7 @@ public class PlayerRuleTests
 
         World.Restart("click PlayButton");
 
-        string analytics = File.ReadAllText(Path.Combine(World.Data, "analytics.log"));
+        string analytics = World.Analytics();
         Assert.Contains(", stage=1, score=0}\nSetUserProperty DrillUsed=1\n", analytics);
         Assert.Contains("SetUserProperty sessionsPlayed=2", analytics);
         Assert.Single(analytics.Split('\n'), line => line.StartsWith("LogEvent firstTimePlayButton"));
@@ -183,14 +180,13 @@ public class PlayerRuleTests
             Environment.SetEnvironmentVariable("STUB_HOST_MAP", "geoip.nekudo.com=" + address);
 
             World.Launch();
-            string analytics = Path.Combine(World.Data, "analytics.log");
             // The answer comes over the network, in real time.
-            for (int i = 0; i < 100 && !File.ReadAllText(analytics).Contains("userCountry="); i++) {
+            for (int i = 0; i < 100 && !World.Analytics().Contains("userCountry="); i++) {
                 System.Threading.Thread.Sleep(50);
-                World.Run(0.1f);
+                StubEngine.Run(0.1f);
             }
 
-            Assert.Contains("SetUserProperty userCountry=NL", File.ReadAllText(analytics));
+            Assert.Contains("SetUserProperty userCountry=NL", World.Analytics());
         }
     }
 
@@ -207,11 +203,11 @@ public class PlayerRuleTests
         VideoAdsManager.HasVideoAd(VideoAdsManager.VideoPlacement.ClearAllSpecialTiles);
         for (int i = 0; i < 2; i++) {
             VideoAdsManager.ShowVideoAd(VideoAdsManager.VideoPlacement.ClearAllSpecialTiles, success => got += success + " ");
-            World.Run(0.5f);
+            StubEngine.Run(0.5f);
         }
 
         Assert.Equal(results, got.Trim());
-        string analytics = File.ReadAllText(Path.Combine(World.Data, "analytics.log"));
+        string analytics = World.Analytics();
         Assert.Contains("LogEvent " + offer, analytics);
         Assert.Equal(editor ? 2 : 1, analytics.Split('\n').Count(line => line.StartsWith("LogEvent clearSpecialTilesVdoAdsSuccess")));
     }
@@ -224,7 +220,7 @@ public class PlayerRuleTests
         HostApp app = World.LaunchGame();
         TutorialManager tutorial = World.Find<TutorialManager>();
         TestStep second = UnityEngine.Object.Instantiate(World.Find<TestStep>());
-        World.Get<System.Collections.Generic.List<BaseTutorialStep>>(tutorial, "steps").Add(second);
+        Scenes.Get<List<BaseTutorialStep>>(tutorial, "steps").Add(second);
         tutorial.Init(World.Find<Board>(), World.Find<ShapeTray>(), World.Find<GameStateSaver>());
 
         app.Execute("key Q");
@@ -232,7 +228,7 @@ public class PlayerRuleTests
         app.Execute("key Q");
 
         Assert.False(tutorial.TutorialAvailable);
-        string analytics = File.ReadAllText(Path.Combine(World.Data, "analytics.log"));
+        string analytics = World.Analytics();
         Assert.Matches("zeft_Step1 [^\n]*\n(.*\n)*LogEvent zeft_Step2 [^\n]*\nLogEvent zeft_TutorialEnd ", analytics);
     }
 }

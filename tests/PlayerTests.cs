@@ -9,15 +9,6 @@ using Xunit;
 /// <summary>The jobs around play: player data, styles, achievements, analytics, video, tutorial, audio, screen helpers, loading popup.</summary>
 public class PlayerTests
 {
-    /// <summary>Records the engine's log from now on.</summary>
-    public static List<string> Record()
-    {
-        List<string> lines = new List<string>();
-        System.Action<string> output = StubEngine.Output;
-        StubEngine.Output = line => { output(line); lines.Add(line); };
-        return lines;
-    }
-
     [Fact]
     public void FirstLaunchKeepsHighscoreCooldownAndStyleOverARestart()
     {
@@ -43,8 +34,8 @@ public class PlayerTests
         if (World.Forked(this)) return;
         HostApp app = World.LaunchGame();
         World.Find<ScoreManager>().DebugAddScore(1000);
-        World.Call(World.Find<GameManager>(), "GoToMenu");
-        World.Run(0.1f);
+        World.Find<GameManager>().GoToMenu();
+        StubEngine.Run(0.1f);
         app.Execute("click StylesButton");
         app.Execute("click SelectStyleButton");
         app.Execute("click CloseButton");
@@ -53,7 +44,7 @@ public class PlayerTests
 
         Styles.StyleData sunset = StyleManager.AvailableStyles[1].Data;
         Assert.Same(sunset, StyleManager.SelectedStyle.Data);
-        Assert.Equal(sunset.BoardTileColor1, World.Get<Color>(World.Find<Board>().GetTileAt(0, 0), "backgroundColor"));
+        Assert.Equal(sunset.BoardTileColor1, Scenes.Get<Color>(World.Find<Board>().GetTileAt(0, 0), "backgroundColor"));
         Assert.Contains("background #F8B094 #F67180 #6C5B7A", screen);
         Assert.Contains("background #F8B094 #F67180 #6C5B7A", World.Restart());
     }
@@ -64,10 +55,10 @@ public class PlayerTests
         if (World.Forked(this)) return;
         HostApp app = World.LaunchGame();
         app.Execute("key Q");
-        World.Call(World.Find<GameManager>(), "GoToMenu");
-        World.Run(0.1f);
+        World.Find<GameManager>().GoToMenu();
+        StubEngine.Run(0.1f);
 
-        List<string> log = Record();
+        List<string> log = World.Record();
 
         app.Execute("click AchievementsButton");
 
@@ -79,11 +70,11 @@ public class PlayerTests
     {
         if (World.Forked(this)) return;
         HostApp app = World.Launch(dev: true);
-        List<string> log = Record();
+        List<string> log = World.Record();
 
         app.Execute("click PlayButton");
 
-        Assert.Contains("LogEvent firstTimePlayButton {timestamp=", File.ReadAllText(Path.Combine(World.Data, "analytics.log")));
+        Assert.Contains("LogEvent firstTimePlayButton {timestamp=", World.Analytics());
         Assert.Contains(log, line => line.StartsWith("Analytics event : firstTimePlayButton | timestamp = "));
     }
 
@@ -101,7 +92,7 @@ public class PlayerTests
         string screen = app.Execute("click WatchVideoButton");
 
         Assert.Contains("booster Drill: uses 1, ready", screen);
-        Assert.Contains("LogEvent resetBoosterCooldownVdoAdsSuccess", File.ReadAllText(Path.Combine(World.Data, "analytics.log")));
+        Assert.Contains("LogEvent resetBoosterCooldownVdoAdsSuccess", World.Analytics());
     }
 
     [Fact]
@@ -130,8 +121,9 @@ public class PlayerTests
         Assert.All(Object.FindObjectsOfType<AudioSource>(), source => Assert.True(source.mute));
         SettingsPopup settings = World.Find<SettingsPopup>();
         Assert.Same(settings.disabledMusicSprite, settings.musicIcon.sprite);
-        Assert.Contains("\"SndfxMuted\": 1", File.ReadAllText(Path.Combine(World.Data, "PlayerPrefs.json")));
-        Assert.Contains("\"MusicMuted\": 1", File.ReadAllText(Path.Combine(World.Data, "PlayerPrefs.json")));
+        string prefs = File.ReadAllText(Path.Combine(World.Data, "PlayerPrefs.json"));
+        Assert.Contains("\"SndfxMuted\": 1", prefs);
+        Assert.Contains("\"MusicMuted\": 1", prefs);
     }
 
     [Fact]
@@ -143,13 +135,13 @@ public class PlayerTests
         Assert.Equal(7f, Camera.main.orthographicSize);
         Transform logo = World.Find<ObjectSpinner>().transform;
         float angle = logo.eulerAngles.y;
-        World.Run(0.1f);
+        StubEngine.Run(0.1f);
         Assert.NotEqual(angle, logo.eulerAngles.y);
         app.Execute("click PlayButton");
         Color before = Shader.GetGlobalColor("ColorBottom");
 
         World.Call(World.Find<BackgroundGradientController>(), "OnLineCleared", 8);
-        World.Run(1f);
+        StubEngine.Run(1f);
 
         Assert.NotEqual(before, Shader.GetGlobalColor("ColorBottom"));
     }
@@ -162,7 +154,7 @@ public class PlayerTests
         app.Execute("click SettingsButton");
         LoadingPopup popup = LoadingPopup.GetInstance(World.Find<SettingsPopup>().transform.parent);
         Assert.Same(popup, LoadingPopup.GetInstance(null));
-        World.Run(0.25f);
+        StubEngine.Run(0.25f);
         Assert.NotEqual(0f, popup.loadingImage.transform.localEulerAngles.z);
 
         app.Execute("click LinkFacebookButton");

@@ -87,9 +87,7 @@ public static class World
         if (screen.Contains("log: Exception")) {
             Errors.Add(screen);
         }
-        Action<string> output = StubEngine.Output;
-        StubEngine.Output = line => {
-            output(line);
+        StubEngine.Output += line => {
             if (line.StartsWith("Exception")) {
                 Errors.Add(line);
             }
@@ -123,13 +121,17 @@ public static class World
 
     public static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
 
-    public static T Get<T>(object target, string field) => Scenes.Get<T>(target, field);
-
-    public static void Set(object target, string field, object value) => Scenes.Set(target, (field, value));
-
     public static object Call(object target, string method, params object[] args) =>
-        target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).Invoke(target, args);
+        target.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, args);
 
-    /// <summary>Lets game time pass at 30 frames a second.</summary>
-    public static void Run(float seconds) => StubEngine.Run(seconds, 1f / 30f);
+    /// <summary>Records the engine's log from now on.</summary>
+    public static List<string> Record()
+    {
+        List<string> lines = new List<string>();
+        StubEngine.Output += lines.Add;
+        return lines;
+    }
+
+    /// <summary>What the analytics backends logged in the data folder.</summary>
+    public static string Analytics() => File.ReadAllText(Path.Combine(Data, "analytics.log"));
 }

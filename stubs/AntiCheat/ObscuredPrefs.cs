@@ -15,32 +15,28 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         /// <summary>Kept as a settable value only; the stored data does not depend on it.</summary>
         public static string CryptoKey { get; set; } = "";
 
-        private static string Obscure(string text)
+        private static byte[] Xor(byte[] bytes)
         {
-            byte[] bytes = Encoding.UTF8.GetBytes(text);
             for (int i = 0; i < bytes.Length; i++) bytes[i] ^= scheme[i % scheme.Length];
-            return Convert.ToBase64String(bytes);
+            return bytes;
         }
 
-        private static string Reveal(string text)
-        {
-            byte[] bytes = Convert.FromBase64String(text);
-            for (int i = 0; i < bytes.Length; i++) bytes[i] ^= scheme[i % scheme.Length];
-            return Encoding.UTF8.GetString(bytes);
-        }
+        private static string Obscure(string text) { return Convert.ToBase64String(Xor(Encoding.UTF8.GetBytes(text))); }
+
+        private static string Reveal(string text) { return Encoding.UTF8.GetString(Xor(Convert.FromBase64String(text))); }
 
         public static void SetString(string key, string value) { PlayerPrefs.SetString(Obscure(key), Obscure(value)); }
 
-        public static string GetString(string key, string defaultValue = "")
+        public static string GetString(string key)
         {
-            return HasKey(key) ? Reveal(PlayerPrefs.GetString(Obscure(key))) : defaultValue;
+            return HasKey(key) ? Reveal(PlayerPrefs.GetString(Obscure(key))) : "";
         }
 
         public static void SetInt(string key, int value) { SetString(key, value.ToString(CultureInfo.InvariantCulture)); }
 
-        public static int GetInt(string key, int defaultValue = 0)
+        public static int GetInt(string key)
         {
-            return HasKey(key) ? int.Parse(GetString(key), CultureInfo.InvariantCulture) : defaultValue;
+            return HasKey(key) ? int.Parse(GetString(key), CultureInfo.InvariantCulture) : 0;
         }
 
         public static void SetFloat(string key, float value) { SetString(key, value.ToString("R", CultureInfo.InvariantCulture)); }

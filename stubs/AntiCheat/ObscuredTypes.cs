@@ -7,7 +7,7 @@ using UnityEngine;
 namespace CodeStage.AntiCheat.ObscuredTypes
 {
     [Serializable]
-    public struct ObscuredInt : IEquatable<ObscuredInt>
+    public struct ObscuredInt
     {
         private static int newKey = 0x5A17C3;
 
@@ -28,21 +28,11 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static implicit operator int(ObscuredInt value) { return value.Value; }
 
-        public static bool operator ==(ObscuredInt a, ObscuredInt b) { return a.Value == b.Value; }
-
-        public static bool operator !=(ObscuredInt a, ObscuredInt b) { return a.Value != b.Value; }
-
-        public bool Equals(ObscuredInt other) { return Value == other.Value; }
-
-        public override bool Equals(object obj) { return obj is ObscuredInt other && Equals(other); }
-
-        public override int GetHashCode() { return Value.GetHashCode(); }
-
         public override string ToString() { return Value.ToString(); }
     }
 
     [Serializable]
-    public struct ObscuredBool : IEquatable<ObscuredBool>
+    public struct ObscuredBool
     {
         private static byte newKey = 0xA5;
 
@@ -62,13 +52,5 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static implicit operator ObscuredBool(bool value) { return new ObscuredBool(value); }
 
         public static implicit operator bool(ObscuredBool value) { return value.Value; }
-
-        public bool Equals(ObscuredBool other) { return Value == other.Value; }
-
-        public override bool Equals(object obj) { return obj is ObscuredBool other && Equals(other); }
-
-        public override int GetHashCode() { return Value.GetHashCode(); }
-
-        public override string ToString() { return Value.ToString(); }
     }
 }

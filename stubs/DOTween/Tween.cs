@@ -79,7 +79,7 @@ namespace DG.Tweening
             set(loop + Evaluate(ease, duration > 0 ? position / duration : 1));
         }
 
-        internal static float Evaluate(Ease ease, float x)
+        private static float Evaluate(Ease ease, float x)
         {
             switch (ease) {
                 case Ease.Linear: return x;
@@ -103,11 +103,7 @@ namespace DG.Tweening
         private readonly List<Item> items = new List<Item>();
         private float lastInsert;
 
-        internal Sequence()
-        {
-            ease = Ease.Linear;
-            DOTween.Add(this);
-        }
+        internal Sequence() { DOTween.Add(this); }
 
         private Sequence Insert(float at, Tween tween, Action callback)
         {
@@ -160,31 +156,15 @@ namespace DG.Tweening
     public static class DOTween
     {
         private static readonly List<Tween> tweens = new List<Tween>();
-        private static bool hooked;
-        private static float lastTime;
 
-        internal static void Add(Tween tween)
-        {
-            DropAfterReset();
-            if (!hooked) {
-                hooked = true;
-                StubEngine.FrameTick += Tick;
-            }
-            tweens.Add(tween);
-        }
+        static DOTween() { StubEngine.FrameTick += Tick; }
+
+        internal static void Add(Tween tween) { tweens.Add(tween); }
 
         internal static void Remove(Tween tween) { tweens.Remove(tween); }
 
-        /// <summary>Engine time running backwards means StubEngine.Reset: older tweens are dropped.</summary>
-        private static void DropAfterReset()
-        {
-            if (StubEngine.Time < lastTime) tweens.Clear();
-            lastTime = StubEngine.Time;
-        }
-
         private static void Tick(float deltaTime)
         {
-            DropAfterReset();
             foreach (var tween in tweens.ToArray()) {
                 if (!tween.killed) {
                     tween.elapsed += deltaTime;
@@ -228,7 +208,7 @@ namespace DG.Tweening
         }
 
         /// <summary>loops -1 repeats forever.</summary>
-        public static T SetLoops<T>(this T t, int loops, LoopType loopType = LoopType.Restart) where T : Tween
+        public static T SetLoops<T>(this T t, int loops, LoopType loopType) where T : Tween
         {
             t.loops = loops;
             t.loopType = loopType;
@@ -248,11 +228,9 @@ namespace DG.Tweening
         }
 
         /// <summary>Null-safe, as DOTween's: killing a tween never set does nothing.</summary>
-        public static void Kill(this Tween t, bool complete = false)
+        public static void Kill(this Tween t)
         {
-            if (t == null || t.killed) return;
-            if (complete && t.loops >= 0) t.Goto(t.FullDuration);
-            t.killed = true;
+            if (t != null) t.killed = true;
         }
     }
 }

@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace Facebook.Unity
 {
-    public delegate void InitDelegate();
     public delegate void FacebookDelegate<T>(T result) where T : IResult;
 
     public interface IResult
@@ -25,12 +24,11 @@ namespace Facebook.Unity
 
         public static AccessToken CurrentAccessToken { get; private set; }
 
-        public string UserId { get; private set; }
         public string TokenString { get; private set; }
 
         internal static void Set(string userId)
         {
-            CurrentAccessToken = userId == null ? null : new AccessToken { UserId = userId, TokenString = tokenPrefix + userId };
+            CurrentAccessToken = userId == null ? null : new AccessToken { TokenString = tokenPrefix + userId };
         }
 
         /// <summary>The user a token was issued to (null for a token this stand-in did not issue).</summary>
@@ -49,23 +47,21 @@ namespace Facebook.Unity
 
     public static class FB
     {
-        /// <summary>Stand-in setting: the id every successful login gets (the same local user each time).</summary>
-        public static string LocalUserId = "1000000000000001";
+        /// <summary>The id every successful login gets (the same local user each time).</summary>
+        const string localUserId = "1000000000000001";
+
         /// <summary>Stand-in switch: the next login is cancelled (cleared when used).</summary>
         public static bool NextLoginCancelled;
 
         public static bool IsInitialized { get; private set; }
         public static bool IsLoggedIn { get { return AccessToken.CurrentAccessToken != null; } }
 
-        public static void Init(InitDelegate onInitComplete = null)
+        public static void Init()
         {
             IsInitialized = true;
-            if (onInitComplete != null) {
-                StubEngine.Later(() => onInitComplete());
-            }
         }
 
-        public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
+        public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
         {
             StubEngine.Later(() => {
                 var result = new LocalLoginResult();
@@ -73,10 +69,10 @@ namespace Facebook.Unity
                     NextLoginCancelled = false;
                     result.Cancelled = true;
                 } else {
-                    AccessToken.Set(LocalUserId);
+                    AccessToken.Set(localUserId);
                     result.AccessToken = AccessToken.CurrentAccessToken;
                 }
-                Debug.Log("[Facebook] login " + (result.Cancelled ? "cancelled" : "as " + LocalUserId));
+                Debug.Log("[Facebook] login " + (result.Cancelled ? "cancelled" : "as " + localUserId));
                 if (callback != null) {
                     callback(result);
                 }

@@ -20,11 +20,7 @@ namespace GooglePlayGames
 
         public static PlayGamesPlatform Instance => instance ?? (instance = new PlayGamesPlatform());
 
-        public static PlayGamesPlatform Activate()
-        {
-            Social.Active = Instance;
-            return Instance;
-        }
+        public static void Activate() { Social.Active = Instance; }
 
         private readonly LocalUser user = new LocalUser();
 

@@ -12,7 +12,6 @@ namespace PlayFab.ClientModels
 
     public class LoginResult
     {
-        public string PlayFabId;
     }
 
     public class StatisticUpdate

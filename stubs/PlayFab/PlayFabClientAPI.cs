@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json;
 using PlayFab.ClientModels;
 using UnityEngine;
@@ -15,29 +16,13 @@ namespace PlayFab
         /// <summary>Stand-in setting: the file holding accounts, user data, statistics and title data.</summary>
         public static string StatePath = Path.Combine(Path.GetTempPath(), "playfab-standin.json");
 
-        static string versionDataJson;
-        static bool seedRead;
-
-        /// <summary>Stand-in setting: title data "VersionData"; by default read once from PlayFab/VersionData.json.</summary>
-        public static string VersionDataJson {
-            get {
-                if (!seedRead) {
-                    seedRead = true;
-                    var seed = Path.Combine(AppContext.BaseDirectory, "PlayFab", "VersionData.json");
-                    if (File.Exists(seed)) {
-                        versionDataJson = File.ReadAllText(seed);
-                    }
-                }
-                return versionDataJson;
-            }
-            set { versionDataJson = value; seedRead = true; }
-        }
+        /// <summary>Stand-in setting: title data "VersionData"; by default read from PlayFab/VersionData.json.</summary>
+        public static string VersionDataJson = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "PlayFab", "VersionData.json"));
     }
 
     public enum PlayFabErrorCode
     {
         NotAuthenticated,
-        AccountNotFound,
         InvalidFacebookToken
     }
 
@@ -89,15 +74,12 @@ namespace PlayFab
                 }
                 string playFabId;
                 if (!state.Accounts.TryGetValue(facebookId, out playFabId)) {
-                    if (request.CreateAccount != true) {
-                        throw new Failure(PlayFabErrorCode.AccountNotFound, "User not found");
-                    }
                     playFabId = Guid.NewGuid().ToString("N").Substring(0, 16).ToUpperInvariant();
                     state.Accounts[facebookId] = playFabId;
                     state.Players[playFabId] = new Player();
                 }
                 sessionPlayFabId = playFabId;
-                return new LoginResult { PlayFabId = playFabId };
+                return new LoginResult();
             });
         }
 
@@ -114,15 +96,7 @@ namespace PlayFab
 
         public static void GetUserData(GetUserDataRequest request, Action<GetUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            Answer(resultCallback, errorCallback, false, state => {
-                var data = new Dictionary<string, UserDataRecord>();
-                foreach (var pair in Session(state).Data) {
-                    if (request.Keys == null || request.Keys.Contains(pair.Key)) {
-                        data[pair.Key] = pair.Value;
-                    }
-                }
-                return new GetUserDataResult { Data = data };
-            });
+            Answer(resultCallback, errorCallback, false, state => new GetUserDataResult { Data = Pick(Session(state).Data, request.Keys) });
         }
 
         public static void UpdateUserData(UpdateUserDataRequest request, Action<UpdateUserDataResult> resultCallback, Action<PlayFabError> errorCallback)
@@ -139,15 +113,12 @@ namespace PlayFab
         /// <summary>Title data can be read without a login.</summary>
         public static void GetTitleData(GetTitleDataRequest request, Action<GetTitleDataResult> resultCallback, Action<PlayFabError> errorCallback)
         {
-            Answer(resultCallback, errorCallback, false, state => {
-                var data = new Dictionary<string, string>();
-                foreach (var pair in state.TitleData) {
-                    if (request.Keys == null || request.Keys.Contains(pair.Key)) {
-                        data[pair.Key] = pair.Value;
-                    }
-                }
-                return new GetTitleDataResult { Data = data };
-            });
+            Answer(resultCallback, errorCallback, false, state => new GetTitleDataResult { Data = Pick(state.TitleData, request.Keys) });
+        }
+
+        static Dictionary<string, T> Pick<T>(Dictionary<string, T> data, List<string> keys)
+        {
+            return data.Where(pair => keys.Contains(pair.Key)).ToDictionary(pair => pair.Key, pair => pair.Value);
         }
 
         static Player Session(State state)

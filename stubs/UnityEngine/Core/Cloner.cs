@@ -20,7 +20,7 @@ namespace UnityEngine
             var list = new List<FieldInfo>();
             for (Type t = type; t != null && t != typeof(object) && !IsEngineBase(t); t = t.BaseType)
                 list.InsertRange(0, t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                    .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && (f.Attributes & FieldAttributes.NotSerialized) == 0 && !f.IsInitOnly && IsSerializable(f.FieldType)));
+                    .Where(f => (f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsDefined(typeof(NonSerializedAttribute)) && !f.IsInitOnly && IsSerializable(f.FieldType)));
             return cache[type] = list.ToArray();
         }
 
@@ -66,7 +66,7 @@ namespace UnityEngine
         public static object Copy(object value, Type type, Dictionary<Object, Object> map)
         {
             if (value == null) return Empty(type);
-            if (value is Object o) return map != null && map.TryGetValue(o, out Object m) ? m : o;
+            if (value is Object o) return map.TryGetValue(o, out Object m) ? m : o;
             Type t = value.GetType();
             if (t.IsPrimitive || t.IsEnum || value is string) return value;
             if (value is Array a) {
@@ -92,12 +92,6 @@ namespace UnityEngine
         public static Object Instantiate(Object original, Transform parent, bool worldPositionStays)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is ScriptableObject so) {
-                var copy = (ScriptableObject)Activator.CreateInstance(so.GetType(), true);
-                CopyFields(so, copy, null);
-                copy.name = so.name + "(Clone)";
-                return copy;
-            }
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<Object, Object>();
             StubEngine.deferDepth++;
@@ -105,7 +99,9 @@ namespace UnityEngine
             try {
                 clone = CloneTree(source, map);
                 foreach (var pair in map)
-                    if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map);
+                    if (pair.Key is Component c && !(c is Transform))
+                        foreach (FieldInfo f in Serialization.Fields(c.GetType()))
+                            f.SetValue(pair.Value, Serialization.Copy(f.GetValue(c), f.FieldType, map));
                 clone.name = source.name + "(Clone)";
                 Transform t = clone.transform;
                 if (parent == null && source.transform.parent != null) {
@@ -148,12 +144,6 @@ namespace UnityEngine
             foreach (Transform child in st.children)
                 if (!child.gameObject.destroyed) CloneTree(child.gameObject, map).transform.SetParent(t, false);
             return go;
-        }
-
-        private static void CopyFields(Object from, Object to, Dictionary<Object, Object> map)
-        {
-            foreach (FieldInfo f in Serialization.Fields(from.GetType()))
-                f.SetValue(to, Serialization.Copy(f.GetValue(from), f.FieldType, map));
         }
     }
 }

@@ -19,8 +19,6 @@ namespace UnityEngine
             set { if (this is Component c) c.gameObject.name = value; else objName = value; }
         }
 
-        public int GetInstanceID() => instanceId;
-
         public static implicit operator bool(Object o) => !(o is null) && !o.destroyed;
 
         public static bool operator ==(Object a, Object b)
@@ -34,12 +32,9 @@ namespace UnityEngine
         public override int GetHashCode() => instanceId;
         public override string ToString() => $"{name} ({GetType().Name})";
 
-        public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false);
-        public static Object Instantiate(Object original, Transform parent, bool worldPositionStays = false) =>
-            Cloner.Instantiate(original, parent, worldPositionStays);
-        public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
+        public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Instantiate(original, null, false);
         public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays = false) where T : Object =>
-            (T)Instantiate((Object)original, parent, worldPositionStays);
+            (T)Cloner.Instantiate(original, parent, worldPositionStays);
 
         /// <summary>Destroys the object at the end of the frame (or t seconds of game time later).</summary>
         public static void Destroy(Object obj, float t = 0f)
@@ -72,7 +67,6 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
         public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
     }
 
@@ -85,8 +79,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class HeaderAttribute : Attribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -94,14 +87,12 @@ namespace UnityEngine
     {
         public string menuName { get; set; }
         public string fileName { get; set; }
-        public int order { get; set; }
     }
 
     /// <summary>Declared only: the stand-in does not add the required components by itself.</summary>
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class RequireComponent : Attribute
     {
-        public Type m_Type0;
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
+        public RequireComponent(Type requiredComponent) { }
     }
 }

@@ -16,9 +16,7 @@ namespace UnityEngine
         private static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
         private static readonly Dictionary<string, Type> types = new Dictionary<string, Type>();
 
-        public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
-        public static Object Load(string path) => Load(path, typeof(Object));
-        public static Object Load(string path, Type type) => ByType(LoadFile(path), type);
+        public static T Load<T>(string path) where T : Object => (T)ByType(LoadFile(path), typeof(T));
 
         public static T[] LoadAll<T>(string path) where T : Object
         {
@@ -129,7 +127,6 @@ namespace UnityEngine
                 return token is JObject a ? AudioClip.CreateBlank((string)a["audio"], (float?)a["length"] ?? 1f) : AudioClip.CreateBlank((string)token, 1f);
             if (type == typeof(Sprite)) return Sprite.CreateBlank((string)token);
             if (type == typeof(Material)) return Material.CreateBlank((string)token);
-            if (type == typeof(Font)) return Font.CreateBlank((string)token);
             bool isList = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
             MethodInfo cast = token is JValue ? type.GetMethods(BindingFlags.Public | BindingFlags.Static)
                 .FirstOrDefault(m => m.Name == "op_Implicit" && m.ReturnType == type && m.GetParameters()[0].ParameterType.IsPrimitive) : null;

@@ -56,8 +56,7 @@ namespace UnityEngine
 
         private static void LoadSceneNow(int buildIndex)
         {
-            foreach (GameObject go in sceneObjects.ToArray())
-                if (go && go.transform.parent == null && !go.keptOnLoad) DestroyNow(go);
+            DestroyRoots(true);
             var scene = scenes[buildIndex];
             activeScene = new Scene(buildIndex, scene.name);
             deferDepth++;
@@ -150,8 +149,7 @@ namespace UnityEngine
         public static void SendQuit()
         {
             Broadcast("OnApplicationQuit");
-            foreach (GameObject go in sceneObjects.ToArray())
-                if (go && go.transform.parent == null) DestroyNow(go);
+            DestroyRoots(false);
         }
 
         private static void Broadcast(string method, params object[] args)
@@ -163,8 +161,7 @@ namespace UnityEngine
         /// <summary>Destroys every object and clears scenes, input, the Later queue and time (for tests).</summary>
         public static void Reset()
         {
-            foreach (GameObject go in sceneObjects.ToArray())
-                if (go && go.transform.parent == null) DestroyNow(go);
+            DestroyRoots(false);
             sceneObjects.Clear();
             behaviours.Clear();
             scenes.Clear();
@@ -203,6 +200,12 @@ namespace UnityEngine
             } else {
                 obj.destroyed = true;
             }
+        }
+
+        private static void DestroyRoots(bool keepKept)
+        {
+            foreach (GameObject go in sceneObjects.ToArray())
+                if (go && go.transform.parent == null && !(keepKept && go.keptOnLoad)) DestroyNow(go);
         }
 
         private static void DestroyComponent(Component c)
@@ -269,7 +272,6 @@ namespace UnityEngine
     {
         public static float deltaTime => StubEngine.deltaTime;
         public static float time => StubEngine.Time;
-        public static int frameCount => StubEngine.frameCount;
     }
 
     public static class Input

@@ -4,13 +4,10 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public bool orthographic = true;
         public float orthographicSize = 5f;
 
         /// <summary>The first active camera in the scene.</summary>
         public static Camera main => FindObjectOfType<Camera>();
-
-        public float aspect => (float)Screen.width / Screen.height;
 
         private float UnitsPerPixel => 2f * orthographicSize / Screen.height;
 
@@ -44,17 +41,13 @@ namespace UnityEngine
 
     public struct Ray
     {
-        private Vector3 dir;
-
         public Ray(Vector3 origin, Vector3 direction)
         {
             this.origin = origin;
-            dir = direction.normalized;
+            this.direction = direction.normalized;
         }
 
-        public Vector3 origin { get; set; }
-        public Vector3 direction { get => dir; set => dir = value.normalized; }
-
-        public Vector3 GetPoint(float distance) => origin + dir * distance;
+        public Vector3 origin { get; }
+        public Vector3 direction { get; }
     }
 }

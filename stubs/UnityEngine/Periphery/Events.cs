@@ -14,8 +14,6 @@ namespace UnityEngine.Events
         private List<UnityAction> Listeners => listeners ?? (listeners = new List<UnityAction>());
 
         public void AddListener(UnityAction call) => Listeners.Add(call);
-        public void RemoveListener(UnityAction call) => Listeners.Remove(call);
-        public void RemoveAllListeners() => Listeners.Clear();
 
         public void Invoke()
         {

@@ -40,20 +40,10 @@ namespace UnityEngine
         /// <summary>The engine's serialized fields, without references to engine objects (not written as JSON here).</summary>
         private static IEnumerable<FieldInfo> JsonFields(Type type) =>
             Serialization.Fields(type).Where(f => !typeof(Object).IsAssignableFrom(f.FieldType.IsArray ? f.FieldType.GetElementType()
-                : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : f.FieldType))
-                .OrderBy(f => Depth(f.DeclaringType)).ThenBy(f => f.MetadataToken);
+                : f.FieldType.IsGenericType ? f.FieldType.GetGenericArguments()[0] : f.FieldType));
 
-        private static int Depth(Type t) => t.BaseType == null ? 0 : 1 + Depth(t.BaseType);
-
-        /// <summary>The value the engine writes in place of null.</summary>
-        private static object EmptyValue(Type t)
-        {
-            if (t == typeof(string))
-                return "";
-            if (t.IsArray)
-                return Array.CreateInstance(t.GetElementType(), 0);
-            return Serialization.New(t);
-        }
+        /// <summary>The value the engine writes in place of null (a nested object too).</summary>
+        private static object EmptyValue(Type t) => Serialization.Empty(t) ?? Serialization.New(t);
 
         private class EngineRulesResolver : DefaultContractResolver
         {

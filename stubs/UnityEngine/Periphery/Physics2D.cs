@@ -4,23 +4,16 @@ namespace UnityEngine
 {
     public class Collider2D : Behaviour
     {
-        public Vector2 offset;
-
         /// <summary>Distance along the ray to this collider's plane, or -1 when the ray misses it.</summary>
-        internal virtual float Intersect(Ray ray, out Vector2 point)
-        {
-            point = Vector2.zero;
-            return -1f;
-        }
+        internal virtual float Intersect(Ray ray) => -1f;
     }
 
     public class BoxCollider2D : Collider2D
     {
         public Vector2 size = Vector2.one;
 
-        internal override float Intersect(Ray ray, out Vector2 point)
+        internal override float Intersect(Ray ray)
         {
-            point = Vector2.zero;
             // The box lies in its transform's local XY plane; position, rotation and scale are
             // undone by moving the ray into local space (distances along it are kept).
             Vector3 o = transform.InverseTransformPoint(ray.origin);
@@ -31,10 +24,8 @@ namespace UnityEngine
             if (t < 0f)
                 return -1f;
             Vector3 local = o + d * t;
-            if (Mathf.Abs(local.x - offset.x) > Mathf.Abs(size.x) / 2f || Mathf.Abs(local.y - offset.y) > Mathf.Abs(size.y) / 2f)
+            if (Mathf.Abs(local.x) > Mathf.Abs(size.x) / 2f || Mathf.Abs(local.y) > Mathf.Abs(size.y) / 2f)
                 return -1f;
-            Vector3 world = ray.GetPoint(t);
-            point = new Vector2(world.x, world.y);
             return t;
         }
     }
@@ -42,11 +33,7 @@ namespace UnityEngine
     public struct RaycastHit2D
     {
         public Collider2D collider { get; internal set; }
-        public Vector2 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider != null ? collider.transform : null;
-
-        public static implicit operator bool(RaycastHit2D hit) => hit.collider != null;
     }
 
     public static class Physics2D
@@ -61,10 +48,10 @@ namespace UnityEngine
             {
                 if (!col.enabled || (layerMask & (1 << col.gameObject.layer)) == 0)
                     continue;
-                float t = col.Intersect(ray, out Vector2 point);
+                float t = col.Intersect(ray);
                 if (t < 0f || t > distance || (best.collider != null && t >= best.distance))
                     continue;
-                best = new RaycastHit2D { collider = col, point = point, distance = t };
+                best = new RaycastHit2D { collider = col, distance = t };
             }
             return best;
         }

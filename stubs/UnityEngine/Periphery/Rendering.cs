@@ -1,5 +1,5 @@
 // Stand-in for the engine's rendering types (nothing is drawn): Renderer with a per-renderer
-// Material, MeshRenderer, SpriteRenderer, Material (colour properties), Sprite, Font, Shader
+// Material, MeshRenderer, SpriteRenderer, Material (colour properties), Sprite, Shader
 // global colours and Gizmos.
 using System.Collections.Generic;
 
@@ -7,7 +7,6 @@ namespace UnityEngine
 {
     public class Renderer : Component
     {
-        public bool enabled = true;
         public Material sharedMaterial;
 
         [System.NonSerialized] private Material own;
@@ -75,16 +74,6 @@ namespace UnityEngine
         }
 
         internal static Sprite CreateBlank(string name) => new Sprite(name);
-    }
-
-    public sealed class Font : Object
-    {
-        private Font(string name)
-        {
-            this.name = name;
-        }
-
-        internal static Font CreateBlank(string name) => new Font(name);
     }
 
     public sealed class Shader : Object

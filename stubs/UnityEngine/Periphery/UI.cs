@@ -1,5 +1,5 @@
 // Stand-in for the engine's UI (nothing is drawn): Graphic with a colour, Text, Image, Button
-// with its onClick event (the host clicks by invoking it), Selectable and Canvas.
+// with its onClick event (the host clicks by invoking it) and Canvas.
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -13,7 +13,6 @@ namespace UnityEngine.UI
     {
         public string text = "";
         public int fontSize = 14;
-        public Font font;
     }
 
     public class Image : Graphic
@@ -21,18 +20,14 @@ namespace UnityEngine.UI
         public Sprite sprite;
     }
 
-    public class Selectable : MonoBehaviour
-    {
-        public bool interactable = true;
-    }
-
-    public class Button : Selectable
+    public class Button : MonoBehaviour
     {
         [System.Serializable]
         public class ButtonClickedEvent : UnityEvent
         {
         }
 
+        public bool interactable = true;
         public ButtonClickedEvent onClick = new ButtonClickedEvent();
     }
 }

@@ -21,7 +21,6 @@ namespace UnityEngine.Networking
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
         public string error { get; private set; }
-        public long responseCode { get; private set; }
         public DownloadHandler downloadHandler { get; } = new DownloadHandler();
 
         private UnityWebRequest(string url)
@@ -47,11 +46,11 @@ namespace UnityEngine.Networking
                     {
                         var response = task.Result;
                         downloadHandler.text = await response.Content.ReadAsStringAsync();
-                        responseCode = (long)response.StatusCode;
-                        if (responseCode >= 400)
+                        int code = (int)response.StatusCode;
+                        if (code >= 400)
                         {
                             isHttpError = true;
-                            error = "HTTP/1.1 " + responseCode + " " + response.ReasonPhrase;
+                            error = "HTTP/1.1 " + code + " " + response.ReasonPhrase;
                         }
                     }
                     catch (Exception e)
