@@ -65,7 +65,7 @@ public class HostApp
         try {
             switch (a.Length == 0 ? "show" : a[0]) {
                 case "show": break;
-                case "click": note = Click(string.Join(" ", a.Skip(1))); break;
+                case "click": note = Click(a[1], a.Length > 2 ? int.Parse(a[2]) : 0); break;
                 case "key":
                     KeyCode key = (KeyCode)Enum.Parse(typeof(KeyCode), a[1], true);
                     StubEngine.SetKey(key, true);
@@ -94,10 +94,14 @@ public class HostApp
 
     private static float Number(string s) => float.Parse(s, CultureInfo.InvariantCulture);
 
-    /// <summary>Clicks the newest active, interactable button of that name.</summary>
-    private string Click(string name)
+    /// <summary>
+    /// Clicks an active, interactable button of that name: the newest, or the Nth (from 1) in the
+    /// order the screen lists them, where several share the name.
+    /// </summary>
+    private string Click(string name, int number)
     {
-        Button button = Object.FindObjectsOfType<Button>().LastOrDefault(b => b.interactable && b.name.ToLowerInvariant() == name);
+        List<Button> buttons = Object.FindObjectsOfType<Button>().Where(b => b.interactable && b.name.ToLowerInvariant() == name).ToList();
+        Button button = number == 0 ? buttons.LastOrDefault() : buttons.ElementAtOrDefault(number - 1);
         if (button == null) {
             return "no active button " + name;
         }
