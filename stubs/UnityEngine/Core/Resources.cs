@@ -1,6 +1,9 @@
 // Stand-in for the engine's Resources: loads assets and prefabs from JSON files under
-// StubEngine.ResourcesPath (format in the team contract), cached per path. Prefabs are asset
-// objects (no life cycle); art is a blank placeholder.
+// StubEngine.ResourcesPath, cached per path. An asset is {"type", "fields"}; a prefab is an object
+// tree {"name", "layer", "active", "position", "rotation", "scale", "rect", "components": [{"type",
+// "fields"}], "children"}. A field referring to an object is {"ref": "Child/Path"} inside the
+// prefab or {"resource": "Path"}. Prefabs are asset objects (no life cycle); art is a blank
+// placeholder named by a string.
 using System;
 using System.Collections;
 using System.Collections.Generic;
