@@ -216,6 +216,27 @@ public class PlayRuleTests
         Assert.False(JsonUtility.FromJson<GameStateSaver.GameState>(ObscuredPrefs.GetString("GameState")).gameOver);
     }
 
+    /// <summary>The last drop clears a line and leaves no move and no usable booster: its points count.</summary>
+    [Fact]
+    public void GameEndingOnAClearingDropKeepsThatDropsPoints()
+    {
+        if (World.Forked(this)) return;
+        HostApp app = World.LaunchGame();
+        Play.Fill(0, 0, 1);
+        app.Execute("booster drill 0 0");
+        for (int x = 0; x < 8; x++) {
+            for (int y = x < 6 ? 0 : 1; y < 8; y++) {
+                Play.Fill(x, y, 2);
+            }
+        }
+        World.Find<ShapeTray>().OverrideCurrentShapes(Play.Shapes("Domino", "I3", "I3"));
+
+        app.Execute("drag 0 6 0");
+
+        Assert.Contains("GameOverPopup(Clone)/ScoreText: 720", app.Execute("wait 1"));
+        Assert.Equal(720, PlayerDataManager.HighScore);
+    }
+
     /// <summary>A saved game in the prefs or a GameState.json file, restored or dropped.</summary>
     [Theory]
     [InlineData(true, 8, false, 100, true)]

@@ -154,6 +154,7 @@ namespace UnityEngine
         private object waitingOn;
         private float wakeTime;
         internal int lastFrame = -1;
+        internal long waitOrder;
         internal bool done;
 
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
@@ -200,6 +201,7 @@ namespace UnityEngine
                     continue;
                 }
                 waitingOn = y;
+                waitOrder = ++StubEngine.waits;
                 if (y is WaitForSeconds w) wakeTime = StubEngine.Time + w.seconds;
                 return;
             }

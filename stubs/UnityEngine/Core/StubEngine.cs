@@ -27,6 +27,7 @@ namespace UnityEngine
 
         internal static float deltaTime;
         internal static int frameCount;
+        internal static long waits;
         internal static readonly List<GameObject> sceneObjects = new List<GameObject>();
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         internal static int deferDepth;
@@ -90,12 +91,11 @@ namespace UnityEngine
                 }
             foreach (MonoBehaviour b in all)
                 if (b && b.started && b.isActiveAndEnabled) Call(b, "Update");
-            foreach (MonoBehaviour b in behaviours.ToArray()) {
-                if (b.coroutines.Count == 0) continue;
-                if (!b || !b.gameObject.activeInHierarchy) { b.StopAllCoroutines(); continue; }
-                foreach (Coroutine c in b.coroutines.ToArray())
-                    if (!c.done && c.lastFrame < frameCount && c.Ready) c.Advance();
-            }
+            foreach (MonoBehaviour b in behaviours.ToArray())
+                if (b.coroutines.Count > 0 && (!b || !b.gameObject.activeInHierarchy)) b.StopAllCoroutines();
+            // one list across all behaviours, in the order the coroutines started waiting
+            foreach (Coroutine c in behaviours.SelectMany(b => b.coroutines).OrderBy(c => c.waitOrder).ToArray())
+                if (!c.done && c.lastFrame < frameCount && c.Ready) c.Advance();
             Guard(() => FrameTick?.Invoke(dt));
             foreach (MonoBehaviour b in behaviours.ToArray())
                 if (b && b.started && b.isActiveAndEnabled) Call(b, "LateUpdate");

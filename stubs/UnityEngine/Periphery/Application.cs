@@ -56,7 +56,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => StubEngine.DevelopmentBuild;
+        /// <summary>Always true in the editor, as in the engine.</summary>
+        public static bool isDebugBuild => StubEngine.DevelopmentBuild || StubEngine.IsEditor;
 
         public static void Log(object message) => StubEngine.Output?.Invoke(message?.ToString() ?? "Null");
         public static void LogWarning(object message) => Log("Warning: " + message);
