@@ -36,8 +36,9 @@ public class ZentrisDBConnection_Ctl : DBConnection_Ctl {
 	}
 
 	/// <summary>
-	/// Runs after a login: data the server holds replaces the local data, otherwise the local data
-	/// is uploaded. Then onSynced runs (if the sync worked) and AllDataSynced is raised either way.
+	/// Runs after a login: data the server holds replaces the local data and is stored, otherwise
+	/// the local data is uploaded. Then onSynced runs (if the sync worked) and AllDataSynced is
+	/// raised either way.
 	/// </summary>
 	public void SyncGameData (Action onSynced) {
 		Action synced = () => {
@@ -55,6 +56,7 @@ public class ZentrisDBConnection_Ctl : DBConnection_Ctl {
 				if (result.Data.TryGetValue(stylesKey, out styles)) {
 					PlayerDataManager.SetStylesFromJson(styles.Value);
 				}
+				PlayerDataManager.SaveData();
 				synced();
 			} else {
 				UpdateGameData(synced, RaiseAllDataSynced);

@@ -120,8 +120,10 @@ public class OnlineRuleTests
 
         Directory.Delete(World.Data, true);
         string screen = World.Restart("click SettingsButton", "click LinkFacebookButton", "click CloseButton", "click PlayButton");
+        World.Restart("click SettingsButton", "click UnlinkFacebookButton", "click YesButton");
 
         Assert.Contains("HighscoreText: 480", screen);
+        Assert.Contains("HighscoreText: 480", World.Restart("click PlayButton"));
     }
 
     private static void Link(HostApp app, string settingsButton)
