@@ -24,6 +24,7 @@ public class GameOverPopup : MonoBehaviour
         restartButton.onClick.AddListener(() => { restartCallback(); });
         menuButton.onClick.AddListener(() => { menuCallback(); });
         shareButton.onClick.AddListener(ShowGetSocialShare);
+        AudioManager.RegisterSource(highscoreAudio, AudioChannel.SndFx);
 
         currentScoreText.text = currentScore.ToString();
         highscoreText.text = highscore.ToString();

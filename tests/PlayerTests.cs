@@ -112,7 +112,7 @@ public class PlayerTests
     public void SoundToggleMutesSourcesAndPersists()
     {
         if (World.Forked(this)) return;
-        HostApp app = World.LaunchGame();
+        HostApp app = World.LaunchGame(dev: true);
         app.Execute("click PauseButton");
 
         app.Execute("click SoundButton");
@@ -124,6 +124,10 @@ public class PlayerTests
         string prefs = File.ReadAllText(Path.Combine(World.Data, "PlayerPrefs.json"));
         Assert.Contains("\"SndfxMuted\": 1", prefs);
         Assert.Contains("\"MusicMuted\": 1", prefs);
+        app.Execute("click CloseButton");
+        World.Find<ScoreManager>().SetCurrentScore(480);
+        MenuTests.EndGame(app);
+        Assert.True(World.Find<GameOverPopup>().highscoreAudio.mute);
     }
 
     [Fact]
