@@ -24,7 +24,8 @@ public class BackgroundGradientController : MonoBehaviour
 
     private void ChangeStyle(Style style)
     {
-        backgroundColors = style.Data.BackgroundColors;
+        // A copy, since ShiftColors rotates it in place and the style's own sets stay as they are.
+        backgroundColors = (BackgroundColorSet[])style.Data.BackgroundColors.Clone();
         // Needs at least two sets; shows the first set unblended.
         SetColors(backgroundColors[0], backgroundColors[1], 0);
     }

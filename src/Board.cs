@@ -577,17 +577,24 @@ public class Board : MonoBehaviour {
             foreach (KeyValuePair<int, int> item in clearColumnDict) {
                 //highlight that column
                 for (int i = 0; i < Size; i++) {
+                    // Cells without a tile (a board shape with gaps) have nothing to preview.
+                    if (!tiles[item.Key, i]) {
+                        continue;
+                    }
                     previewedLines.Add(new Vector2Int(item.Key, i));
                     // The preview depth is the smaller of the line's lowest stack and the shape's
-                    // lowest height in that line.
-                    tiles[item.Key, i].ShowPreviewLine(columnHeights.ContainsKey(item.Key) && columnHeights[item.Key] < item.Value ? columnHeights[item.Key] : item.Value);
+                    // lowest height in that line; a line the shape fills alone (-1) takes the shape's.
+                    tiles[item.Key, i].ShowPreviewLine(columnHeights.ContainsKey(item.Key) && (item.Value < 0 || columnHeights[item.Key] < item.Value) ? columnHeights[item.Key] : item.Value);
                 }
             }
             foreach (KeyValuePair<int, int> item in clearRowDict) {
                 //highlight that row
                 for (int i = 0; i < Size; i++) {
+                    if (!tiles[i, item.Key]) {
+                        continue;
+                    }
                     previewedLines.Add(new Vector2Int(i, item.Key));
-                    tiles[i, item.Key].ShowPreviewLine(rowHeights.ContainsKey(item.Key) && rowHeights[item.Key] < item.Value ? rowHeights[item.Key] : item.Value);
+                    tiles[i, item.Key].ShowPreviewLine(rowHeights.ContainsKey(item.Key) && (item.Value < 0 || rowHeights[item.Key] < item.Value) ? rowHeights[item.Key] : item.Value);
                 }
             }
         }

@@ -130,11 +130,10 @@ public class BoardTile : MonoBehaviour
     public List<SpecialTile> RemoveAllSpecialContent()
     {
         List<TileContent> removedContent = new List<TileContent>();
-        // Removes each special piece by its stored layerIndex; every index points at the stack as
-        // it was before this loop.
+        // Removes each special piece itself, since every removal shifts the indices above it.
         foreach (var tile in specialContents)
         {
-            contents.RemoveAt(tile.layerIndex);
+            contents.Remove(tile);
             removedContent.Add(tile);
         }
 

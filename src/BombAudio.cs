@@ -43,4 +43,14 @@ public class BombAudio : BaseAudio
 
         isPlayingAudio = false;
     }
+
+    /// <summary>
+    /// Disabling or destroying this bomb stops CheckAudioPlay, so a bomb whose sound still plays
+    /// clears the shared flag here.
+    /// </summary>
+    private void OnDisable()
+    {
+        if (audioSource != null && audioSource.isPlaying)
+            isPlayingAudio = false;
+    }
 }

@@ -3,8 +3,11 @@ using UnityEngine;
 [System.Serializable]
 public class BoolGrid
 {
+    [SerializeField]
     private int rows;
+    [SerializeField]
     private int columns;
+    [SerializeField]
     private bool initialValue;
 	[SerializeField]
 	private bool[] grid;

@@ -303,9 +303,9 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// When a booster is used while the end confirmation is open, the popup is closed and the
-    /// game-over flag is reset. The board is then rescanned, so running out of moves again reopens
-    /// the flow.
+    /// When a booster is used while the end confirmation is open, the popup is closed. The game-over
+    /// flag is reset either way (the confirmation may have been blocked). The board is then
+    /// rescanned, so running out of moves again reopens the flow.
     /// </summary>
     private void OnBoosterUsed(DraggableBooster booster)
     {
@@ -314,8 +314,8 @@ public class GameManager : MonoBehaviour
         {
             topUI.gameObject.SetActive(true);
             Destroy(confirmationEndInstance.gameObject);
-            gameStateSaver.SetGameOverFlag(false);
         }
+        gameStateSaver.SetGameOverFlag(false);
         shapeTray.ScanBoard();
     }
 

@@ -4,11 +4,13 @@ using UnityEngine;
 public class IntGrid
 {
     /// <summary>
-    /// Not serialized: after Unity restores the object these read as zero, so Rows and Columns
-    /// return 0.
+    /// Serialized with the cells, so a restored grid keeps its sizes and initial value.
     /// </summary>
+    [SerializeField]
     private int rows;
+    [SerializeField]
     private int columns;
+    [SerializeField]
     private int initialValue;
     [SerializeField]
     private int[] grid;

@@ -68,7 +68,8 @@ public static class PlayerDataManager {
 
         try{
             // Times are stored with DateTime.ToString and parsed with the current culture, so a
-            // culture change between save and load can raise FormatException.
+            // culture change between save and load can raise FormatException; such an entry is
+            // cleared as an expired one is.
             var lastUsedTime = Convert.ToDateTime(data.boosterTimeDictionary[type]);
             // Example: used at 10:00:00 with a 300 second cooldown gives 10:05:00; at 10:03:00 the
             // result is 2 minutes left, at 10:05:00 or later the entry is cleared and zero
@@ -83,6 +84,7 @@ public static class PlayerDataManager {
             
         }catch(FormatException){
             Debug.LogError("FormatException! Date Time invalid : " + data.boosterTimeDictionary[type]);
+            ResetBoosterCooldown(type);
             return new TimeSpan(0);
         }
     }

@@ -175,9 +175,11 @@ public class ShapeData {
     private void InitHeightDictionary() {
         heightDictionary = new Dictionary<Vector2Int, int>();
         foreach (Vector3Int coord in coordinates) {
-            // Keeps the height of the last coordinate seen for each cell, so coordinates must be
-            // in rising z to get the tallest height.
-            heightDictionary[new Vector2Int(coord.x, coord.y)] = coord.z + 1;
+            // Keeps the tallest height seen for each cell, in whatever z order the layers come.
+            Vector2Int key = new Vector2Int(coord.x, coord.y);
+            if (!heightDictionary.ContainsKey(key) || coord.z + 1 > heightDictionary[key]) {
+                heightDictionary[key] = coord.z + 1;
+            }
         }
     }
     private void InitSet() {

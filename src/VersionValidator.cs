@@ -89,6 +89,10 @@ public class VersionValidator : MonoBehaviour {
     }
 
 	private void ClosePopup() {
+		// The close button can end the validator while the automatic login still runs.
+		if (DBConnection_Ctl.Instance) {
+			DBConnection_Ctl.Instance.AllDataSynced -= AutoLoginCompleted;
+		}
 		for(int i=0; i<objectsToHide.Count; i++) {
 			objectsToHide[i].SetActive(true);
 		}

@@ -216,6 +216,50 @@ public class PlayRuleTests
         Assert.False(JsonUtility.FromJson<GameStateSaver.GameState>(ObscuredPrefs.GetString("GameState")).gameOver);
     }
 
+    /// <summary>With the end confirmation blocked, a booster that makes room lets play go on and the game be saved.</summary>
+    [Fact]
+    public void BoosterAfterABlockedEndConfirmationKeepsTheGame()
+    {
+        if (World.Forked(this)) return;
+        StubEngine.DataPath = World.NewData();
+        PlayerPrefs.SetInt("TutorialCompleted", 1);
+        HostApp app = World.LaunchGame(World.Data, dev: true);
+        for (int x = 0; x < 8; x++) {
+            for (int y = x < 6 ? 0 : 1; y < 8; y++) {
+                Play.Fill(x, y, 2);
+            }
+        }
+        World.Find<ShapeTray>().OverrideCurrentShapes(Play.Shapes("Domino", "I3", "I3"));
+        app.Execute("click BlockConfirmationEnd");
+        Assert.DoesNotContain("popups", app.Execute("drag 0 6 0"));
+
+        Assert.Contains("tray 1: active", app.Execute("booster drill 5 0"));
+        app.Execute("pause");
+
+        Assert.False(JsonUtility.FromJson<GameStateSaver.GameState>(ObscuredPrefs.GetString("GameState")).gameOver);
+    }
+
+    /// <summary>A bomb removed while its sound plays does not keep the next bomb silent.</summary>
+    [Fact]
+    public void NextBombSoundsAfterABombIsRemovedMidSound()
+    {
+        if (World.Forked(this)) return;
+        World.LaunchGame();
+        Board board = World.Find<Board>();
+        Play.Fill(0, 0, 1, "BombTile");
+        Play.Fill(7, 7, 1, "BombTile");
+        StubEngine.Run(0.1f);
+        BombTile first = (BombTile)board.GetTileAt(0, 0).RemoveContentItem();
+        first.ActivateEffect();
+        UnityEngine.Object.Destroy(first.gameObject);
+        StubEngine.Run(0.1f);
+
+        BombTile second = (BombTile)board.GetTileAt(7, 7).RemoveContentItem();
+        second.ActivateEffect();
+
+        Assert.True(second.GetComponentInChildren<AudioSource>().isPlaying);
+    }
+
     /// <summary>The last drop clears a line and leaves no move and no usable booster: its points count.</summary>
     [Fact]
     public void GameEndingOnAClearingDropKeepsThatDropsPoints()

@@ -90,7 +90,7 @@ public class PlayTests
         HostApp app = World.LaunchGame(dev: true);
         Play.Fill(2, 2, 3);
         Play.Fill(5, 5, 1);
-        Play.Fill(5, 5, 1, "BombTile");
+        Play.Fill(5, 5, 2, "BombTile");
         Play.Fill(5, 6, 1);
         Board board = World.Find<Board>();
 

@@ -29,15 +29,17 @@ public class PlayerRuleTests
         Assert.Contains("HighscoreText: " + expected, World.Restart("click PlayButton"));
     }
 
-    /// <summary>A use time older than the cooldown is cleared.</summary>
-    [Fact]
-    public void BoosterCooldownExpires()
+    /// <summary>A use time older than the cooldown, or one that no longer parses, is cleared.</summary>
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void BoosterCooldownExpires(bool parses)
     {
-        if (World.Forked(this)) return;
+        if (World.Forked(this, new object[] { parses })) return;
         StubEngine.DataPath = World.NewData();
         PlayerData saved = new PlayerData();
         saved.Init();
-        saved.boosterTimeDictionary.Add(BoosterType.Drill, DateTime.Now.AddMinutes(-31).ToString());
+        saved.boosterTimeDictionary.Add(BoosterType.Drill, parses ? DateTime.Now.AddMinutes(-31).ToString() : "31 minutes ago");
         ObscuredPrefs.SetString("PlayerData", JsonUtility.ToJson(saved));
 
         Assert.Contains("booster Drill: uses 1, ready", World.LaunchGame(World.Data).Screen());

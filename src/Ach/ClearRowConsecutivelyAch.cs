@@ -56,9 +56,10 @@ namespace Ach
                 ObscuredPrefs.SetInt(AchId + "-" + "Streak", currentRowStreak);
             }
 
-            // Any clear, full or not, drops the flag, so the next placement does not reset the
-            // streak.
+            // Any clear, full or not, drops the flag (and its stored key), so the next placement
+            // does not reset the streak.
             placedShape = false;
+            ObscuredPrefs.DeleteKey(AchId + "-" + "PlacedShape");
 
 
             // Checked after every clear, including ones that did not extend the streak.

@@ -40,7 +40,7 @@ namespace Misavan
 
         public static void KillGameObject()
         {
-            if (Instance != null)
+            if (instance != null)
             {
                 Destroy(instance.gameObject);
                 instance = null;

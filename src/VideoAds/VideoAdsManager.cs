@@ -61,8 +61,8 @@ namespace VideoAds
 
 		public override void ShowRewardedVideo(VideoAdsManager.VideoPlacement placement, Action<bool> callback)
 		{
-			// Only one callback is held, and a new show replaces it. It is not cleared after a
-			// result, so later complete, dismiss or load-fail events call it again.
+			// Only one callback is held, and a new show replaces it. The first result clears it, so
+			// a dismiss after a completion or a later load failure does not call it again.
 			rewardVideoCallback = callback;
 			ChartboostSDK.Chartboost.showRewardedVideo(ChartboostSDK.CBLocation.locationFromName(placement.ToString()));
 		}
@@ -72,7 +72,9 @@ namespace VideoAds
 			Debug.LogError("ChartboostVideoAds.didFailToLoadRewardedVideo >> Couldn't load video for location " + location + " Error Code : " + error);
 
 			if( rewardVideoCallback != null ) {
-				rewardVideoCallback(false);
+				Action<bool> callback = rewardVideoCallback;
+				rewardVideoCallback = null;
+				callback(false);
 			}
 		}
 
@@ -88,7 +90,9 @@ namespace VideoAds
 			Debug.Log("ChartboostVideoAds.didCompleteRewardedVideo >> " + location);
 
 			if( rewardVideoCallback != null ) {
-				rewardVideoCallback(true);
+				Action<bool> callback = rewardVideoCallback;
+				rewardVideoCallback = null;
+				callback(true);
 			}
 		}
 
@@ -108,7 +112,9 @@ namespace VideoAds
 			Debug.Log("ChartboostVideoAds.didDismissRewardedVideo >> " + location);
 
 			if( rewardVideoCallback != null ) {
-				rewardVideoCallback(false);
+				Action<bool> callback = rewardVideoCallback;
+				rewardVideoCallback = null;
+				callback(false);
 			}
 		}
 	}

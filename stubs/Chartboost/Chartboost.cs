@@ -1,6 +1,6 @@
 // Stand-in for the Chartboost SDK (ChartboostSDK): rewarded videos per location. Caching makes a
-// video available; showing one displays, completes (reward) and closes it; showing with none
-// cached fails to load. Every answer comes on a later frame.
+// video available; showing one displays, completes (reward), then dismisses and closes it; showing
+// with none cached fails to load. Every answer comes on a later frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -54,7 +54,10 @@ namespace ChartboostSDK
                 didDisplayRewardedVideo?.Invoke(location);
                 StubEngine.Later(() => {
                     didCompleteRewardedVideo?.Invoke(location, 1);
-                    StubEngine.Later(() => didCloseRewardedVideo?.Invoke(location));
+                    StubEngine.Later(() => {
+                        didDismissRewardedVideo?.Invoke(location);
+                        didCloseRewardedVideo?.Invoke(location);
+                    });
                 });
             });
         }

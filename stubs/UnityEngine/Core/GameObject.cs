@@ -32,6 +32,7 @@ namespace UnityEngine
         public void SetActive(bool value)
         {
             if (active == value) return;
+            if (!value) StubEngine.Disable(this, true);
             active = value;
             if (value) StubEngine.AwakePending(this);
             else StubEngine.StopCoroutinesIn(this);

@@ -1,6 +1,6 @@
 // Stand-in for the engine's player loop: the host/test API (settings, scenes, frames, input,
-// application events) and the life cycle (Awake, Start, Update, LateUpdate, coroutines, Destroy,
-// OnDestroy, scene loads). Life cycle methods are found by name, as the engine does.
+// application events) and the life cycle (Awake, Start, Update, LateUpdate, coroutines, OnDisable,
+// Destroy, OnDestroy, scene loads). Life cycle methods are found by name, as the engine does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -186,6 +186,7 @@ namespace UnityEngine
         {
             if (!obj) return;
             if (obj is GameObject go) {
+                Disable(go, false);
                 foreach (Transform child in go.transform.children.ToArray()) DestroyNow(child.gameObject);
                 foreach (Component c in go.components.ToArray()) DestroyComponent(c);
                 go.transform.parentT?.children.Remove(go.transform);
@@ -228,6 +229,14 @@ namespace UnityEngine
                 }
             foreach (Transform child in go.transform.children.ToArray())
                 if (child.gameObject.activeSelf) AwakePending(child.gameObject);
+        }
+
+        /// <summary>OnDisable for the awoken, enabled behaviours of an object in the active hierarchy (and of its active children).</summary>
+        internal static void Disable(GameObject go, bool children)
+        {
+            if (!go.activeInHierarchy) return;
+            foreach (MonoBehaviour mb in children ? go.GetComponentsInChildren<MonoBehaviour>() : go.GetComponents<MonoBehaviour>())
+                if (mb.awoken && mb.enabled) Call(mb, "OnDisable");
         }
 
         internal static void StopCoroutinesIn(GameObject go)
