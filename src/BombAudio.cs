@@ -32,7 +32,8 @@ public class BombAudio : BaseAudio
     }
 
     /// <summary>
-    /// The shared flag is cleared only once this source stops, which lets the next bomb play.
+    /// The shared flag is cleared once this source stops (or in OnDisable), which lets the next
+    /// bomb play.
     /// </summary>
     private IEnumerator CheckAudioPlay()
     {
