@@ -29,11 +29,11 @@ public class IntGrid
         gridWidth = columns;
         gridHeight = rows;
 
-        for (int row = 0; row < columns; row++)
+        for (int x = 0; x < columns; x++)
         {
-            for (int col = 0; col < rows; col++)
+            for (int y = 0; y < rows; y++)
             {
-                this[row, col] = value;
+                this[x, y] = value;
             }
         }
     }
@@ -55,15 +55,15 @@ public class IntGrid
     {
         IntGrid newGrid = new IntGrid(columns, rows, initialValue);
 
-        for (int row = 0; row < columns; row++)
+        for (int x = 0; x < columns; x++)
         {
-            if (row < this.gridWidth)
+            if (x < this.gridWidth)
             {
-                for (int col = 0; col < rows; col++)
+                for (int y = 0; y < rows; y++)
                 {
-                    if (col < this.gridHeight)
+                    if (y < this.gridHeight)
                     {
-                        newGrid[row, col] = this[row, col];
+                        newGrid[x, y] = this[x, y];
                     }
                 }
             }
