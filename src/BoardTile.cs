@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using DG.Tweening;
-using Types = TileContent.TileType;
+using TileType = TileContent.TileType;
 
 /// <summary>
 /// A stack of tile contents on one board cell; index 0 is the bottom layer and each higher index
@@ -217,9 +217,9 @@ public class BoardTile : MonoBehaviour
         OnShapeHighlighted?.Invoke(shape, this);
     }
 
-    public List<Types> GetContentTypes()
+    public List<TileType> GetContentTypes()
     {
-        List<Types> list = new List<Types>();
+        List<TileType> list = new List<TileType>();
         foreach (var content in contents)
         {
             list.Add(content.Type);

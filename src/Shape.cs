@@ -131,8 +131,8 @@ public class Shape : MonoBehaviour
     /// </summary>
     public void Rotate(TurnDirection dir)
     {
-        float direction = dir == TurnDirection.Left ? -90 : 90;
-        transform.localEulerAngles += new Vector3(0, 0, direction);
+        float angle = dir == TurnDirection.Left ? -90 : 90;
+        transform.localEulerAngles += new Vector3(0, 0, angle);
         Dictionary<Vector2Int, List<TileContent>> newTiles = new Dictionary<Vector2Int, List<TileContent>>();
         for (int i = 0; i < shapeCoords.Count; i++)
         {

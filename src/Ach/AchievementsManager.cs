@@ -31,9 +31,9 @@ namespace Ach
         /// </summary>
         private void Update()
         {
-            foreach (var baseAch in achievementDictionary)
+            foreach (var entry in achievementDictionary)
             {
-                baseAch.Value.Update();
+                entry.Value.Update();
             }
         }
 
