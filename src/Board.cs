@@ -321,7 +321,7 @@ public class Board : MonoBehaviour {
         if (isRotating || !canRotate) {
             return;
         }
-        Misavan.Singleton<AnalyticsManager>.Instance.RotateBoard(numberOfShapesPlaced);
+        AnalyticsManager.Instance.RotateBoard(numberOfShapesPlaced);
         currentRotation = dir == TurnDirection.Left ? currentRotation + 1 : currentRotation - 1;
         if (currentRotation == -1) {
             currentRotation = 3;

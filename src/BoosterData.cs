@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-using BoosterCd = BoosterData.BoosterCooldown;
-
 [CreateAssetMenu(fileName = "BoosterData.asset")]
 public class BoosterData : ScriptableObject
 {

@@ -94,7 +94,7 @@ public class GameStateSaver : MonoBehaviour
 
     public void Init(Board board, ShapeTray shapeTray, ScoreManager scoreManager, BoosterTray boosterTray)
     {
-        CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.CryptoKey = DateTime.Now.ToLongDateString();
+        ObscuredPrefs.CryptoKey = DateTime.Now.ToLongDateString();
 
         this.board = board;
         this.shapeTray = shapeTray;

@@ -9,8 +9,6 @@ public class LoadingPopup : MonoBehaviour {
 
 	public Image loadingImage;
 
-	private static LoadingPopup instance;
-
 	public static LoadingPopup GetInstance (Transform parent) {
 
 		if (prefab == null) {

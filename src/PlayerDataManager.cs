@@ -43,7 +43,7 @@ public static class PlayerDataManager {
 
     public static bool IsBoosterReady(BoosterType type){
         if(data.boosterTimeDictionary.ContainsKey(type)){
-            var time = GetBoosterCooldown(type);
+            GetBoosterCooldown(type);
         }
 
         // Ready only when no use time is recorded; GetBoosterCooldown removes an expired entry, so

@@ -24,9 +24,9 @@ public class ResetBoosterCooldownPopup : YesNoPopup {
 	/// </summary>
 	public void SetBooster (BoosterType type) {
 		if (type == BoosterType.Detonator) {
-			detonatorObject.gameObject.SetActive(true);
+			detonatorObject.SetActive(true);
 		} else if (type == BoosterType.Drill) {
-			drillObject.gameObject.SetActive(true);
+			drillObject.SetActive(true);
 		}
 	}
 

@@ -172,7 +172,6 @@ public class ScoreManager : MonoBehaviour {
             multiplier = (multiplier + multipleLineAddition) * multipleLineMultiplier;
         }
 
-        var previousScore = currentScore;
         currentScore += scoreAmount;
 
         PlayScoreGratification (scoreAmount);

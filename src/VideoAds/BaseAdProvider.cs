@@ -1,5 +1,4 @@
 using System;
-using VideoAds;
 
 namespace VideoAds
 {
