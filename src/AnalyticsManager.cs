@@ -229,8 +229,8 @@ public class AnalyticsManager : Singleton<AnalyticsManager>
     }
 
     /// <summary>
-    /// Names are built from the booster name; e.g. "Bomb" gives event boosterBombActivation and
-    /// property BombUsed with the running count.
+    /// Names are built from the booster name; e.g. "Drill" gives event boosterDrillActivation and
+    /// property DrillUsed with the running count.
     /// </summary>
     public void ActivateBooster(string boosterName, int score, int stage)
     {

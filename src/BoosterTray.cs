@@ -83,10 +83,9 @@ public class BoosterTray : MonoBehaviour
 
         this.board = board;
 
-        // Innocent sinful attempts at damage control
-        board.OnShapePlaced += (s) => { CheckBoosterActive(); };
         // Placing a shape or clearing specials can change a booster's target, so each one checks
         // again.
+        board.OnShapePlaced += (s) => { CheckBoosterActive(); };
         board.OnSpecialCleared += (i) => { CheckBoosterActive(); };
 
         // Init all boosters here

@@ -183,7 +183,7 @@ public class GameManager : MonoBehaviour
     }
     /// <summary>
     /// The order matters. The saver's Init may restore a game onto the board, trays and score, so
-    /// those are initialised first. The shape tray and score manager are initialised after the
+    /// the board and booster tray are initialised first. The shape tray and score manager are initialised after the
     /// saver. ScanBoard runs last, after OnNoMoreMoves is subscribed, so a restored board with no
     /// moves still triggers the end flow.
     /// </summary>

@@ -54,8 +54,8 @@ public static class PlayerDataManager {
     public static void SaveBoosterUsedTime(BoosterType type){
         Debug.Log("Save Booster Time : " + type +" >> "+ DateTime.Now.ToString());
 
-        // Add throws if the type already has a time, so a booster can only be saved again after
-        // its entry was reset.
+        // Add keeps the old time (and logs an error) if the type already has one, so a booster can
+        // only be saved again after its entry was reset.
         data.boosterTimeDictionary.Add(type, DateTime.Now.ToString());
         SaveData();
     }

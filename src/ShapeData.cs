@@ -106,8 +106,8 @@ public class ShapeData {
         extraDifficulty += amount;
     }
     /// <summary>
-    /// The clone copies base coordinates, rate, base difficulty and name only; extra layers, extra
-    /// difficulty and special tiles are rebuilt from the base grid.
+    /// The clone copies base coordinates, rate, base difficulty and name only; its coordinates are
+    /// rebuilt from the base grid, with no extra layers, extra difficulty or special tiles.
     /// </summary>
     public ShapeData Clone() {
         ShapeData data = new ShapeData();
