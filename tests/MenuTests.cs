@@ -5,7 +5,7 @@ using Facebook.Unity;
 using UnityEngine;
 using Xunit;
 
-/// <summary>One test a job of the menu, the settings and the online side, from the program's start.</summary>
+/// <summary>The menu, the settings and the online side, from the program's start.</summary>
 public class MenuTests : IHandle<InviteSentMessage>
 {
     private int invites;

@@ -6,7 +6,7 @@ using CodeStage.AntiCheat.ObscuredTypes;
 using UnityEngine;
 using Xunit;
 
-/// <summary>The rules the play jobs rest on.</summary>
+/// <summary>The rules that play rests on.</summary>
 public class PlayRuleTests
 {
     [Fact]

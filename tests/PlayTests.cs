@@ -5,7 +5,7 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
-/// <summary>The play jobs J3-J9, from the program's start through typed commands.</summary>
+/// <summary>Playing a game from the program's start through typed commands.</summary>
 public class PlayTests
 {
     [Fact]

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>The jobs around play: player data, styles, achievements, analytics, video, tutorial, audio, screen helpers, loading popup.</summary>
+/// <summary>Player data, styles, achievements, analytics, video, tutorial, audio, screen helpers and the loading popup.</summary>
 public class PlayerTests
 {
     [Fact]
