@@ -125,8 +125,8 @@ public class BoardRotator : MonoBehaviour {
     }
 
     /// <summary>
-    /// Fades every helper image by helperChangeStep per button, tap or swipe rotation. Arrow keys do not
-    /// fade them. Fading stops for good once any image reaches zero alpha.
+    /// Fades every helper image by helperChangeStep per button, tap or swipe rotation. Arrow keys
+    /// do not fade them. Fading stops for good once any image reaches zero alpha.
     /// </summary>
     private void HelperColorChangeStep() {
         if(isHelperHidden) {

@@ -183,9 +183,9 @@ public class GameManager : MonoBehaviour
     }
     /// <summary>
     /// The order matters. The saver's Init may restore a game onto the board, trays and score, so
-    /// the board and booster tray are initialised first. The shape tray and score manager are initialised after the
-    /// saver. ScanBoard runs last, after OnNoMoreMoves is subscribed, so a restored board with no
-    /// moves still triggers the end flow.
+    /// the board and booster tray are initialised first. The shape tray and score manager are
+    /// initialised after the saver. ScanBoard runs last, after OnNoMoreMoves is subscribed, so a
+    /// restored board with no moves still triggers the end flow.
     /// </summary>
     private void Awake()
     {
