@@ -224,12 +224,7 @@ public class PlayRuleTests
         StubEngine.DataPath = World.NewData();
         PlayerPrefs.SetInt("TutorialCompleted", 1);
         HostApp app = World.LaunchGame(World.Data, dev: true);
-        for (int x = 0; x < 8; x++) {
-            for (int y = x < 6 ? 0 : 1; y < 8; y++) {
-                Play.Fill(x, y, 2);
-            }
-        }
-        World.Find<ShapeTray>().OverrideCurrentShapes(Play.Shapes("Domino", "I3", "I3"));
+        Play.LeaveOneDrop();
         app.Execute("click BlockConfirmationEnd");
         Assert.DoesNotContain("popups", app.Execute("drag 0 6 0"));
 
@@ -268,12 +263,7 @@ public class PlayRuleTests
         HostApp app = World.LaunchGame();
         Play.Fill(0, 0, 1);
         app.Execute("booster drill 0 0");
-        for (int x = 0; x < 8; x++) {
-            for (int y = x < 6 ? 0 : 1; y < 8; y++) {
-                Play.Fill(x, y, 2);
-            }
-        }
-        World.Find<ShapeTray>().OverrideCurrentShapes(Play.Shapes("Domino", "I3", "I3"));
+        Play.LeaveOneDrop();
 
         app.Execute("drag 0 6 0");
 

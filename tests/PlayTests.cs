@@ -111,12 +111,7 @@ public class PlayTests
     {
         if (World.Forked(this)) return;
         HostApp app = World.LaunchGame();
-        for (int x = 0; x < 8; x++) {
-            for (int y = x < 6 ? 0 : 1; y < 8; y++) {
-                Play.Fill(x, y, 2);
-            }
-        }
-        World.Find<ShapeTray>().OverrideCurrentShapes(Play.Shapes("Domino", "I3", "I3"));
+        Play.LeaveOneDrop();
 
         Assert.Contains("NO MORE MOVES. END THE GAME?", app.Execute("drag 0 6 0"));
         app.Execute("click YesButton");
@@ -165,6 +160,20 @@ public static class Play
         for (int k = 0; k < layers; k++) {
             World.Find<Board>().AddTileContentAt(x, y, Object.Instantiate(Resources.Load<TileContent>("TileContents/" + tile)));
         }
+    }
+
+    /// <summary>
+    /// Stacks two tiles on every cell but (6,0) and (7,0), and deals a domino and two bars of
+    /// three: the domino dropped there is the last move.
+    /// </summary>
+    public static void LeaveOneDrop()
+    {
+        for (int x = 0; x < 8; x++) {
+            for (int y = x < 6 ? 0 : 1; y < 8; y++) {
+                Fill(x, y, 2);
+            }
+        }
+        World.Find<ShapeTray>().OverrideCurrentShapes(Shapes("Domino", "I3", "I3"));
     }
 
     /// <summary>Presses on a tray shape and moves it until its origin is over the cell, still pressed.</summary>
